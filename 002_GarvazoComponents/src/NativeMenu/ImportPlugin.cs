@@ -1,0 +1,6 @@
+namespace Garvazo.Components.NativeMenu;
+
+/// <summary>
+/// Request to import a plugin.
+/// </summary>
+public record ImportPlugin;

@@ -1,0 +1,241 @@
+namespace Garvazo.Components.Shared.JsonTreeView;
+
+using System;
+using System.Linq;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Garvazo.Components.Theme;
+
+/// <summary>
+/// Renders the members of a JSON object as tree rows, recursing into nested objects and arrays. A
+/// Node that is not a JsonObject renders nothing.
+/// </summary>
+public class JsonTreeViewNode : ComponentBase
+{
+    [Parameter]
+    [EditorRequired]
+    public required JsonNode Node { get; set; }
+    
+    [Parameter]
+    public bool Sorted { get; set; }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        if (Node is JsonObject)
+        {
+            // Members are copied into a dictionary before rendering. With Sorted set, they are
+            // ordered by key with the default string comparer; otherwise they keep the object's
+            // own order.
+            foreach (var child in Sorted ? Node.AsObject().OrderBy(x => x.Key).ToDictionary(x => x.Key, x => x.Value) : Node.AsObject().ToDictionary(x => x.Key, x => x.Value))
+            {
+                if (child.Value is JsonValue)
+                {
+                    switch (child.Value.AsValue().GetValue<JsonElement>().ValueKind)
+                    {
+                        case JsonValueKind.String:
+                            var strVal = child.Value.AsValue().GetValue<string>();
+                            // The literal text "null" gets its own slash icon, separate from a
+                            // real JSON null, which uses the pen_size_1 icon.
+                            if (strVal == "null")
+                            {
+                                // The sequence numbers passed to the builder are fixed per source
+                                // position so the renderer can diff between renders. A new call
+                                // needs its own unused constant, and existing ones should not be
+                                // renumbered.
+                                __builder.OpenComponent<JsonTreeViewItem>(0);
+                                __builder.AddComponentParameter(1, "Key", child.Key);
+                                __builder.AddComponentParameter(2, "Value", "null");
+                                __builder.AddComponentParameter(3, "Icon", GarvazoIcons.Round("slash"));
+                                __builder.CloseComponent();
+                            }
+                            else if (DateTime.TryParse(strVal, out var dateVal))
+                            {
+                                __builder.OpenComponent<JsonTreeViewItem>(4);
+                                __builder.AddComponentParameter(5, "Key", child.Key);
+                                __builder.AddComponentParameter(6, "Value", dateVal.ToString());
+                                __builder.AddComponentParameter(7, "Icon", GarvazoIcons.Round("calendar_today"));
+                                __builder.CloseComponent();
+                            }
+                            else if (Guid.TryParse(strVal, out var guidVal))
+                            {
+                                __builder.OpenComponent<JsonTreeViewItem>(8);
+                                __builder.AddComponentParameter(9, "Key", child.Key);
+                                __builder.AddComponentParameter(10, "Value", strVal);
+                                __builder.AddComponentParameter(11, "Icon", GarvazoIcons.Key);
+                                __builder.CloseComponent();
+                            }
+                            else
+                            {
+                                __builder.OpenComponent<JsonTreeViewItem>(12);
+                                __builder.AddComponentParameter(13, "Key", child.Key);
+                                __builder.AddComponentParameter(14, "Value", strVal);
+                                __builder.AddComponentParameter(15, "Icon", GarvazoIcons.Round("text_fields"));
+                                __builder.CloseComponent();
+                            }
+
+                            break;
+                        case JsonValueKind.Number:
+                            // Numbers are tried as int, then float, then decimal, and the first
+                            // that fits wins. For example, 3 shows as an int, and 2.5 fails int
+                            // and is shown through float. A number none of them accepts produces
+                            // no row.
+                            if (child.Value.AsValue().TryGetValue<int>(out var intVal))
+                            {
+                                __builder.OpenComponent<JsonTreeViewItem>(16);
+                                __builder.AddComponentParameter(17, "Key", child.Key);
+                                __builder.AddComponentParameter(18, "Value", intVal.ToString());
+                                __builder.AddComponentParameter(19, "Icon", GarvazoIcons.Round("numbers"));
+                                __builder.CloseComponent();
+                            }
+                            else if (child.Value.AsValue().TryGetValue<float>(out var floatVal))
+                            {
+                                __builder.OpenComponent<JsonTreeViewItem>(20);
+                                __builder.AddComponentParameter(21, "Key", child.Key);
+                                __builder.AddComponentParameter(22, "Value", floatVal.ToString());
+                                __builder.AddComponentParameter(23, "Icon", GarvazoIcons.Round("numbers"));
+                                __builder.CloseComponent();
+                            }
+                            else if (child.Value.AsValue().TryGetValue<decimal>(out var decimalVal))
+                            {
+                                __builder.OpenComponent<JsonTreeViewItem>(24);
+                                __builder.AddComponentParameter(25, "Key", child.Key);
+                                __builder.AddComponentParameter(26, "Value", decimalVal.ToString());
+                                __builder.AddComponentParameter(27, "Icon", GarvazoIcons.Round("numbers"));
+                                __builder.CloseComponent();
+                            }
+
+                            break;
+                        case JsonValueKind.True:
+                            __builder.OpenComponent<JsonTreeViewItem>(28);
+                            __builder.AddComponentParameter(29, "Key", child.Key);
+                            __builder.AddComponentParameter(30, "Value", "true");
+                            __builder.AddComponentParameter(31, "Icon", GarvazoIcons.Success);
+                            __builder.CloseComponent();
+                            break;
+                        case JsonValueKind.False:
+                            __builder.OpenComponent<JsonTreeViewItem>(32);
+                            __builder.AddComponentParameter(33, "Key", child.Key);
+                            __builder.AddComponentParameter(34, "Value", "false");
+                            __builder.AddComponentParameter(35, "Icon", GarvazoIcons.Close);
+                            __builder.CloseComponent();
+                            break;
+                        // This case covers a null kind reported by the JsonElement; JSON null
+                        // members that reach line 197 are handled there instead.
+                        case JsonValueKind.Null:
+                            __builder.OpenComponent<JsonTreeViewItem>(36);
+                            __builder.AddComponentParameter(37, "Key", child.Key);
+                            __builder.AddComponentParameter(38, "Value", "null");
+                            __builder.AddComponentParameter(39, "Icon", GarvazoIcons.Round("pen_size_1"));
+                            __builder.CloseComponent();
+                            break;
+                    }
+
+                    continue;
+                }
+
+                if (child.Value is JsonArray)
+                {
+                    // The counter starts at zero and is incremented before use, so it is 1-based.
+                    // The key shows index - 1, so the third element gets key "2".
+                    var count = 0;
+                    foreach (var child1 in child.Value.AsArray())
+                    {
+                        count++;
+                        // A per-iteration copy is taken so each ChildContent lambda keeps its own
+                        // position rather than the counter's final value.
+                        var index = count;
+
+                        // One nested item is opened per array element, each carrying the array's
+                        // key and total count, with that element rendered inside it.
+                        __builder.OpenComponent<JsonTreeViewItem>(40);
+                        __builder.AddComponentParameter(41, "Nested", true);
+                        // The key comes from the array node's own property name in its parent
+                        // object.
+                        __builder.AddComponentParameter(42, "Key", child.Value.GetPropertyName());
+                        __builder.AddComponentParameter(43, "Value", $"Array {child.Value.AsArray().Count}");
+                        __builder.AddComponentParameter(44, "Icon", GarvazoIcons.Round("stacks"));
+                        __builder.AddAttribute(45, "ChildContent", (RenderFragment)(__builder2 =>
+                        {
+                            if (child1 is JsonValue)
+                            {
+                                // Only string elements produce a row here; other primitive
+                                // elements add no content to their item.
+                                if (child1.AsValue().GetValue<JsonElement>().ValueKind == JsonValueKind.String)
+                                {
+                                    var strVal = child1.AsValue().GetValue<string>();
+                                    __builder2.OpenComponent<JsonTreeViewItem>(46);
+                                    __builder2.AddComponentParameter(47, "Key", $"{index - 1}");
+                                    __builder2.AddComponentParameter(48, "Value", strVal);
+                                    __builder2.AddComponentParameter(49, "Icon", GarvazoIcons.Round("line_start"));
+                                    __builder2.CloseComponent();
+                                }
+                            }
+                            else
+                            {
+                                // Non-primitive elements are rendered by a new node component that
+                                // inherits the same Sorted setting.
+                                __builder2.OpenComponent<JsonTreeViewNode>(50);
+                                __builder2.AddComponentParameter(51, "Node", child1);
+                                __builder2.AddComponentParameter(52, "Sorted", Sorted);
+                                __builder2.CloseComponent();
+                            }
+                        }));
+                        __builder.CloseComponent();
+                    }
+
+                    continue;
+                }
+
+                if (child.Value is JsonObject)
+                {
+                    var obj = child.Value.AsObject();
+                    // An empty object is shown as a single leaf row instead of a nested item with
+                    // no children.
+                    if (!obj.Any())
+                    {
+                        __builder.OpenComponent<JsonTreeViewItem>(53);
+                        __builder.AddComponentParameter(54, "Key", child.Key);
+                        __builder.AddComponentParameter(55, "Value", "Object Empty");
+                        __builder.AddComponentParameter(56, "Icon", GarvazoIcons.PrettyJson);
+                        __builder.CloseComponent();
+                        continue;
+                    }
+                    else
+                    {
+                        __builder.OpenComponent<JsonTreeViewItem>(57);
+                        __builder.AddComponentParameter(58, "Nested", true);
+                        __builder.AddComponentParameter(59, "Key", child.Key);
+                        // The count in the label is the number of direct members, for example
+                        // "Object 3" for three keys.
+                        __builder.AddComponentParameter(60, "Value", $"Object {obj.AsObject().Count}");
+                        __builder.AddComponentParameter(61, "Icon", GarvazoIcons.PrettyJson);
+                        __builder.AddAttribute(62, "ChildContent", (RenderFragment)(__builder2 =>
+                        {
+                            __builder2.OpenComponent<JsonTreeViewNode>(63);
+                            __builder2.AddComponentParameter(64, "Node", child.Value);
+                            __builder2.AddComponentParameter(65, "Sorted", Sorted);
+                            __builder2.CloseComponent();
+                        }));
+                        __builder.CloseComponent();
+
+                        continue;
+                    }
+                }
+
+                // A JSON null member has a null child value, so it fails every type test above and
+                // is handled here as a leaf row.
+                if (child.Value == null)
+                {
+                    __builder.OpenComponent<JsonTreeViewItem>(66);
+                    __builder.AddComponentParameter(67, "Key", child.Key);
+                    __builder.AddComponentParameter(68, "Value", "null");
+                    __builder.AddComponentParameter(69, "Icon", GarvazoIcons.Round("pen_size_1"));
+                    __builder.CloseComponent();
+                }
+            }
+            
+        }
+    }
+}
