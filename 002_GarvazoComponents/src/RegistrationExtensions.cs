@@ -2,7 +2,6 @@ using Garvazo.Components.Connections;
 using Garvazo.Components.Connections.Services;
 using Mythetech.Framework.Infrastructure.MessageBus;
 using Microsoft.Extensions.DependencyInjection;
-using Mythetech.Framework.Infrastructure.Components;
 using Mythetech.Framework.Infrastructure.Plugins;
 using Mythetech.Framework.Infrastructure.Settings;
 using Garvazo.Components.Settings;

@@ -2,8 +2,6 @@ using Garvazo.Components.Connections.Commands;
 using Garvazo.Components.Connections.Events;
 using Garvazo.Components.Connections.Models;
 using Garvazo.Components.Connections.Services;
-using Garvazo.Components.Data;
-using Garvazo.Components.Data.Services;
 using Garvazo.Components.Querying;
 using Garvazo.Components.Querying.Commands;
 using Garvazo.Components.Scaffolding.DataGeneration;

@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using Mythetech.Framework.Infrastructure.ChromeCommands;
 using Mythetech.Framework.Infrastructure.MessageBus;
 using MudBlazor;
 

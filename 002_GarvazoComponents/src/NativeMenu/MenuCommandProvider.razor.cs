@@ -1,6 +1,5 @@
 using Garvazo.Components.History;
 using Microsoft.AspNetCore.Components;
-using Mythetech.Framework.Infrastructure.ChromeCommands;
 using Mythetech.Framework.Infrastructure.Files;
 using Mythetech.Framework.Infrastructure.MessageBus;
 using Mythetech.Framework.Infrastructure.Plugins;

@@ -1,6 +1,5 @@
 using Garvazo.Components.Querying.Editing;
 using Garvazo.Contracts.Queries.Editing;
-using Garvazo.Contracts.Queries.Execution;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

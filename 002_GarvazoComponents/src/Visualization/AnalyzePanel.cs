@@ -1,4 +1,5 @@
 using Garvazo.Contracts.Queries;
+using Garvazo.Engine.Aggregation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;

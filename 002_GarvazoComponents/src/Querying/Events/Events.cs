@@ -1,4 +1,3 @@
-using Garvazo.Components.Querying.Components.QueryResults;
 using Garvazo.Contracts.Queries;
 
 namespace Garvazo.Components.Querying.Events;

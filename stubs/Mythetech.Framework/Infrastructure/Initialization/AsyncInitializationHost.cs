@@ -1,0 +1,24 @@
+// Stand-in for the maker's Mythetech.Framework: one-time start-up work of the framework.
+using Mythetech.Framework.Infrastructure.Settings;
+
+namespace Mythetech.Framework.Infrastructure.Initialization;
+
+/// <summary>
+/// Runs the framework's start-up work; calls after the first return at once.
+/// </summary>
+public interface IAsyncInitializationHost
+{
+    Task InitializeAsync();
+}
+
+/// <summary>
+/// Loads the settings file.
+/// </summary>
+public class AsyncInitializationHost(SettingsProvider settings) : IAsyncInitializationHost
+{
+    public Task InitializeAsync()
+    {
+        settings.Load();
+        return Task.CompletedTask;
+    }
+}

@@ -1,0 +1,86 @@
+using Garvazo.Desktop.Models;
+using Garvazo.Desktop.Services;
+using Garvazo.Properties;
+using Xunit;
+
+namespace Garvazo.Desktop.Tests;
+
+[Collection("server")]
+public class ChatTests(ServerFixture server)
+{
+    private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(10);
+
+    [Fact]
+    public async Task A_new_chat_and_its_message_reach_the_other_user_through_the_hub()
+    {
+        var (_, aliceToken, alice) = await server.SignUpAsync("Alice");
+        var (bobTag, bobToken, bob) = await server.SignUpAsync("Bob");
+        await using var bobHub = new SignalRService(Settings.Default.HubUrl, bobToken);
+        var newChat = new TaskCompletionSource<ChatDto>();
+        var received = new TaskCompletionSource<(string chatId, MessageDto message)>();
+        bobHub.OnNewChatCreated += chat => newChat.TrySetResult(chat);
+        bobHub.OnMessageReceived += (chatId, message) => received.TrySetResult((chatId, message));
+        await bobHub.StartAsync();
+
+        await server.PostAsync(aliceToken, "api/chats", new { username = "@" + bobTag });
+        var chat = await newChat.Task.WaitAsync(Timeout);
+        Assert.Equal("Alice", chat.Name);
+        await bobHub.JoinChatAsync(chat.Id);
+        var sent = await alice.SendMessageAsync(chat.Id, "2026-01-01T10:00:00Z");
+
+        var (chatId, message) = await received.Task.WaitAsync(Timeout);
+        Assert.Equal(chat.Id.ToString(), chatId);
+        Assert.Equal(sent!.Id, message.Id);
+        Assert.Equal("2026-01-01T10:00:00Z", message.Content);
+        Assert.Equal("Alice", message.SenderName);
+        Assert.Equal(chat.Id, Assert.Single((await bob.GetChatsAsync())!).Id);
+        Assert.Equal("2026-01-01T10:00:00Z", Assert.Single((await bob.GetMessagesAsync(chat.Id))!).Content); Assert.Equal(DateTimeKind.Utc, sent.CreatedAt.Kind);
+    }
+
+    [Fact]
+    public async Task A_chat_is_closed_to_users_outside_it()
+    {
+        var (_, aliceToken, _) = await server.SignUpAsync("Alice");
+        var (bobTag, _, _) = await server.SignUpAsync("Bob");
+        var (_, _, eve) = await server.SignUpAsync("Eve");
+        var chat = await server.PostAsync(aliceToken, "api/chats", new { username = bobTag });
+        var chatId = chat.GetProperty("id").GetGuid();
+
+        Assert.Null(await eve.GetMessagesAsync(chatId));
+        Assert.Null(await eve.SendMessageAsync(chatId, "hi"));
+        Assert.Null(await new ApiService().GetChatsAsync());
+    }
+
+    [Fact]
+    public async Task The_hub_refuses_an_unknown_token_and_tells_the_subscribers()
+    {
+        await using var hub = new SignalRService(Settings.Default.HubUrl, "not-a-token");
+        string? error = null;
+        hub.OnConnectionError += message => error = message;
+
+        await Assert.ThrowsAnyAsync<Exception>(hub.StartAsync);
+
+        Assert.NotNull(error);
+        Assert.False(hub.IsConnected);
+    }
+
+    [Fact]
+    public async Task Comments_added_to_a_post_are_listed_and_counted()
+    {
+        var (_, aliceToken, alice) = await server.SignUpAsync("Alice");
+        var (_, _, bob) = await server.SignUpAsync("Bob");
+        var channel = await server.PostAsync(aliceToken, "api/channels", new { name = "Новости" });
+        var channelId = channel.GetProperty("id").GetGuid();
+        await server.PostAsync(aliceToken, $"api/channels/{channelId}/posts", new { content = "Первый пост" });
+
+        Assert.Contains((await bob.GetChannelsAsync())!, c => c.Id == channelId);
+        var post = Assert.Single((await bob.GetChannelPostsAsync(channelId))!);
+        Assert.NotNull(await bob.AddPostCommentAsync(post.Id, "Отлично"));
+
+        var comment = Assert.Single((await alice.GetPostCommentsAsync(post.Id))!);
+        Assert.Equal("Отлично", comment.Content);
+        Assert.Equal("Bob", comment.UserName);
+        Assert.Equal(1, Assert.Single((await alice.GetChannelPostsAsync(channelId))!).CommentsCount);
+        Assert.Null(await bob.AddPostCommentAsync(Guid.NewGuid(), "lost"));
+    }
+}
