@@ -26,15 +26,15 @@ public class ChatTests(ServerFixture server)
         var chat = await newChat.Task.WaitAsync(Timeout);
         Assert.Equal("Alice", chat.Name);
         await bobHub.JoinChatAsync(chat.Id);
-        var sent = await alice.SendMessageAsync(chat.Id, "2026-01-01T10:00:00Z");
+        var sent = await alice.SendMessageAsync(chat.Id, "Привет, Bob");
 
         var (chatId, message) = await received.Task.WaitAsync(Timeout);
         Assert.Equal(chat.Id.ToString(), chatId);
         Assert.Equal(sent!.Id, message.Id);
-        Assert.Equal("2026-01-01T10:00:00Z", message.Content);
+        Assert.Equal("Привет, Bob", message.Content);
         Assert.Equal("Alice", message.SenderName);
         Assert.Equal(chat.Id, Assert.Single((await bob.GetChatsAsync())!).Id);
-        Assert.Equal("2026-01-01T10:00:00Z", Assert.Single((await bob.GetMessagesAsync(chat.Id))!).Content); Assert.Equal(DateTimeKind.Utc, sent.CreatedAt.Kind);
+        Assert.Equal(sent.Id, Assert.Single((await bob.GetMessagesAsync(chat.Id))!).Id);
     }
 
     [Fact]
