@@ -52,6 +52,7 @@ public static class RegistrationExtensions
         // queries and history.
         services.AddSingleton<ConnectionState>();
         services.AddSingleton<QueryState>();
+        services.AddSingleton<IQuerySaveService, QuerySaveService>();
 
         // History state
         services.AddSingleton<HistoryState>();

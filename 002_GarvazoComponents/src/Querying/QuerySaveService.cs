@@ -10,7 +10,7 @@ public class QuerySaveService : IQuerySaveService
     private readonly SemaphoreSlim _lock = new(1, 1);
 
     private static string Folder =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Garvazo", "queries");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Garvazo", "queries");
 
     public async Task SaveQueryAsync(QueryModel query)
     {

@@ -6,7 +6,7 @@ public class SchemaWizardModel
 {
     public string? DatabaseName { get; set; }
     public DatabaseType EngineType { get; set; }
-    public List<TableDefinitionModel> Tables { get; set; } = [];
+    public List<TableDefinitionModel> Tables { get; set; } = [new()];
 }
 
 public class ColumnDefinitionModel

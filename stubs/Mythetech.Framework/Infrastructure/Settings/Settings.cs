@@ -39,7 +39,7 @@ public class SettingsProvider : ISettingsProvider
     /// The application's folder in the user's application-data folder, read from the environment on each call.
     /// </summary>
     public static string AppDataFolder =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Garvazo");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Garvazo");
 
     public static string SettingsFilePath => Path.Combine(AppDataFolder, "settings.json");
 

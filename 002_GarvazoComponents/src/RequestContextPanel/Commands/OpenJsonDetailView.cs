@@ -1,0 +1,3 @@
+namespace Garvazo.Components.RequestContextPanel.Commands;
+
+public record OpenJsonDetailView(QueryResponseJsonDetail ColumnDetail);

@@ -1,0 +1,114 @@
+using Bunit;
+using Garvazo.Components.Connections;
+using Garvazo.Components.History;
+using Garvazo.Components.NativeMenu;
+using Garvazo.Components.Querying;
+using Garvazo.Components.Settings;
+using Garvazo.Components.Settings.Domains;
+using Garvazo.Contracts.Connections;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
+using Mythetech.Framework.Infrastructure.MessageBus;
+using Mythetech.Framework.Infrastructure.Settings;
+
+namespace Garvazo.Components.Tests;
+
+public class ShellTests : IAsyncLifetime
+{
+    private readonly BunitContext _ctx = new();
+
+    public ShellTests()
+    {
+        _ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.AddGarvazoComponents<NoConnections>();
+        Services.AddSingleton<IQuerySaveService, NoSavedQueries>();
+        Services.AddMessageBus(typeof(RegistrationExtensions).Assembly);
+        Services.AddSingleton<INativeMenuCommandDispatcher, NativeMenuCommandDispatcher>();
+    }
+
+    private BunitServiceProvider Services => _ctx.Services;
+
+    private INativeMenuCommandDispatcher Menu => Services.GetRequiredService<INativeMenuCommandDispatcher>();
+
+    private IRenderedComponent<T> Render<T>() where T : Microsoft.AspNetCore.Components.IComponent => _ctx.Render<T>();
+
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync() => await _ctx.DisposeAsync();
+
+    [Fact]
+    public async Task NewQueryMenuOpensUntitledTab()
+    {
+        await Menu.HandleMenuItemClickAsync(MenuItemIds.FileNewQuery);
+
+        var queries = Services.GetRequiredService<QueryState>();
+        Assert.Equal("Untitled", Assert.Single(queries.Queries).Name);
+        Assert.Same(queries.Queries.Single(), queries.Active);
+    }
+
+    [Fact]
+    public async Task ClearHistoryMenuAsksThenClears()
+    {
+        var history = Services.GetRequiredService<HistoryState>();
+        history.AddQuery(new QueryModel { Name = "q", Query = "SELECT 1" });
+        var dialogs = Render<MudDialogProvider>();
+        Render<MenuCommandProvider>();
+
+        var click = Menu.HandleMenuItemClickAsync(MenuItemIds.ToolsHistoryClear);
+        dialogs.WaitForAssertion(() => Assert.Contains("Are you sure you want to clear all query history?", dialogs.Markup));
+        Assert.Single(history.Queries);
+        dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Clear").Click();
+        await click;
+
+        Assert.Empty(history.Queries);
+    }
+
+    [Fact]
+    public async Task ShowSystemTablesSurvivesRestart()
+    {
+        var settings = Services.GetRequiredService<BrowserSettings>();
+        var original = settings.ShowSystemTables;
+        var changes = 0;
+        Services.GetRequiredService<SettingsState>().SettingsChanged += _ => changes++;
+        var dialogs = Render<MudDialogProvider>();
+        await dialogs.InvokeAsync(() => Services.GetRequiredService<IDialogService>().ShowAsync<SettingsDialog>("Settings"));
+        try
+        {
+            dialogs.Find("input[type=checkbox]").Change(!original);
+
+            dialogs.WaitForAssertion(() => Assert.Equal(1, changes));
+            Assert.Equal(!original, new SettingsProvider().GetSettings<BrowserSettings>().ShowSystemTables);
+        }
+        finally
+        {
+            settings.ShowSystemTables = original;
+            await Services.GetRequiredService<ISettingsProvider>().SaveSettingsAsync(settings);
+        }
+    }
+
+    [Fact]
+    public void DarkModeChangeIsAnnouncedOnce()
+    {
+        var state = new GlobalAppState();
+        var seen = new List<bool>();
+        state.OnDarkModeChanged += seen.Add;
+
+        state.IsDarkMode = true;
+        state.IsDarkMode = true;
+
+        Assert.Equal([true], seen);
+    }
+
+    private class NoConnections : IConnectionService
+    {
+        public Task<List<ConnectionModel>> LoadConnectionsAsync() => Task.FromResult(new List<ConnectionModel>());
+        public Task SaveConnectionsAsync(IEnumerable<ConnectionModel> connections) => Task.CompletedTask;
+    }
+
+    private class NoSavedQueries : IQuerySaveService
+    {
+        public Task SaveQueryAsync(QueryModel query) => Task.CompletedTask;
+        public Task DeleteQueryAsync(QueryModel query) => Task.CompletedTask;
+        public Task<IEnumerable<QueryModel>> LoadQueriesAsync() => Task.FromResult(Enumerable.Empty<QueryModel>());
+    }
+}
