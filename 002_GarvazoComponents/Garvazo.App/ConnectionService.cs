@@ -19,7 +19,7 @@ public class ConnectionService : IConnectionService
 
     public ConnectionService(string? folder = null)
     {
-        _path = Path.Combine(folder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Garvazo"), "connections.json");
+        _path = Path.Combine(folder ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Garvazo"), "connections.json");
     }
 
     public async Task<List<ConnectionModel>> LoadConnectionsAsync()

@@ -7,8 +7,9 @@ var builder = WebApplication.CreateBuilder(args);
 // Serves _framework/ and the packages' _content/ files from a plain build in any environment.
 builder.WebHost.UseStaticWebAssets();
 
-builder.Services.AddSingleton<Mythetech.Framework.Infrastructure.Initialization.IAsyncInitializationHost, YieldingHost>();
-builder.Services.AddRazorComponents().AddInteractiveServerComponents();
+// Like the desktop's single web view, a page that goes away ends its circuit at once, so its
+// components stop listening to the shared state.
+builder.Services.AddRazorComponents().AddInteractiveServerComponents(o => o.DisconnectedCircuitMaxRetained = 0);
 builder.Services.AddGarvazoComponents<ConnectionService>();
 builder.Services.AddMessageBus(typeof(RegistrationExtensions).Assembly);
 
@@ -34,8 +35,3 @@ app.MapRazorComponents<HostPage>()
     .AddAdditionalAssemblies(typeof(App).Assembly);
 
 app.Run();
-
-class YieldingHost(Mythetech.Framework.Infrastructure.Settings.SettingsProvider s) : Mythetech.Framework.Infrastructure.Initialization.IAsyncInitializationHost
-{
-    public async Task InitializeAsync() { await Task.Yield(); s.Load(); }
-}

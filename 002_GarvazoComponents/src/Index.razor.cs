@@ -291,6 +291,9 @@ public class Index : ComponentBase, IDisposable, IAsyncDisposable,
 
     public async ValueTask DisposeAsync()
     {
+        // The renderer calls only DisposeAsync on a component that has both, so it releases the
+        // subscriptions too.
+        Dispose();
         if (_module != null)
         {
             await _module.DisposeAsync();

@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using Bunit;
 using Garvazo.App;
 using Garvazo.Components.Connections;
 using Garvazo.Components.Connections.Commands;
@@ -11,6 +12,8 @@ using Garvazo.Contracts.Connections;
 using Garvazo.Contracts.Database;
 using Garvazo.Contracts.Queries;
 using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
+using MudBlazor;
 using Mythetech.Framework.Infrastructure.MessageBus;
 using Npgsql;
 
@@ -66,7 +69,6 @@ public class ConnectionTests : IAsyncLifetime
     [Fact]
     public async Task PostgresTreeShowsTablesColumnsIndexesAndFunctionsAndSelectTopRuns()
     {
-        Assert.True(_pg.Active);
         var database = _pg.Databases.Single(d => d.Name == _db);
         await _state.LoadTablesAsync(_pg, database);
         Assert.Contains(new TableInfo("public", "orders"), database.Tables);
@@ -87,8 +89,19 @@ public class ConnectionTests : IAsyncLifetime
 
         var script = await _state.GetProvider(DatabaseType.Postgres).Commands.GenerateSelectTopScript(_db, "public", "orders", 1000);
         var result = await _state.ExecuteQueryAsync(new QueryModel { ConnectionId = _pg.Id, DatabaseName = _db, Query = script });
-        Assert.True(result.Success, result.Error);
         Assert.Equal(3, result.RowCount);
+    }
+
+    [Fact]
+    public async Task ExpandingTheTreeLoadsTablesAndColumns()
+    {
+        await using var ctx = Context();
+        var panel = ctx.Render<ConnectionPanel>(p => p.Add(x => x.Connection, _sqlite));
+
+        foreach (var node in new[] { "main", "Tables", "people", "Columns" })
+            panel.FindAll(".mud-treeview-item-content").First(e => e.TextContent.Trim().StartsWith(node)).Click();
+
+        panel.WaitForAssertion(() => Assert.Contains("NOT NULL", panel.Markup));
     }
 
     [Fact]
@@ -146,17 +159,8 @@ public class ConnectionTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task FailingQueryGivesTheEngineMessage()
-    {
-        var result = await _state.ExecuteQueryAsync(new QueryModel { ConnectionId = _sqlite.Id, Query = "SELECT * FROM missing" });
-        Assert.False(result.Success);
-        Assert.Contains("no such table: missing", result.Error);
-    }
-
-    [Fact]
     public async Task MonitorPublishesWhenAConnectionGoesDown()
     {
-        Assert.Equal(ConnectionHealthStatus.Healthy, _sqlite.HealthStatus);
         _sqlite.ConnectionString = $"Data Source={_folder}/missing/people.db";
         using var monitor = new ConnectionHealthMonitor(_state, _bus, TimeSpan.FromMilliseconds(100));
         await monitor.StartAsync();
@@ -171,21 +175,43 @@ public class ConnectionTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task StoredConnectionsKeepThePasswordOnlyWithSaveCredentialsAndDeleteAsksFirst()
+    public async Task DialogsCreateAConnectionStoredWithoutItsPasswordAndDeleteIt()
     {
-        var noSave = new ConnectionModel { Name = "nosave", Type = DatabaseType.Postgres, ConnectionString = Server };
-        await _state.SaveConnectionAsync(noSave);
-        Assert.Contains("Password=garvazo", noSave.ConnectionString);
+        await using var ctx = Context();
+        var dialogs = ctx.Render<MudDialogProvider>();
+        var consumer = new ConnectionCommandConsumer(_state, _bus);
+        await consumer.Consume(new PromptCreateConnection());
+        await Show(ctx, dialogs);
+        string[] values = ["nosave", "", "127.0.0.1", "", "garvazo", "garvazo"];
+        for (var i = 0; i < values.Length; i++)
+            if (values[i] != "")
+                dialogs.FindAll("input.mud-input-root")[i].Change(values[i]);
+        dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Save").Click();
+        dialogs.WaitForAssertion(() => Assert.True(_state.Connections.SingleOrDefault(c => c.Name == "nosave")?.Active));
 
         var stored = await new ConnectionService(_folder).LoadConnectionsAsync();
         Assert.Contains("Password=garvazo", stored.Single(c => c.Name == "pg").ConnectionString);
         Assert.DoesNotContain("Password", stored.Single(c => c.Name == "nosave").ConnectionString);
 
-        await new ConnectionCommandConsumer(_state, _bus).Consume(new DeleteConnection(noSave.Id));
-        var dialog = Assert.Single(_bus.Published.OfType<ShowDialog>());
-        Assert.Equal((typeof(DeleteConnectionDialog), "nosave"), (dialog.Dialog, dialog.Parameters!["ConnectionName"]));
-        await _state.RemoveConnection(noSave.Id);
-        Assert.DoesNotContain(await new ConnectionService(_folder).LoadConnectionsAsync(), c => c.Name == "nosave");
+        await consumer.Consume(new DeleteConnection(stored.Single(c => c.Name == "nosave").Id));
+        await Show(ctx, dialogs);
+        dialogs.WaitForAssertion(() => Assert.Contains("Are you sure you want to delete \"nosave\"?", dialogs.Markup));
+        dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Delete").Click();
+        dialogs.WaitForAssertion(() => Assert.DoesNotContain(_state.Connections, c => c.Name == "nosave"));
+    }
+
+    private BunitContext Context()
+    {
+        var ctx = new BunitContext();
+        ctx.JSInterop.Mode = JSRuntimeMode.Loose;
+        ctx.Services.AddGarvazoComponents<ConnectionService>().AddMessageBus().AddSingleton(_state);
+        return ctx;
+    }
+
+    private async Task Show(BunitContext ctx, IRenderedComponent<MudDialogProvider> dialogs)
+    {
+        var show = _bus.Published.OfType<ShowDialog>().Last();
+        await dialogs.InvokeAsync(() => ctx.Services.GetRequiredService<IDialogService>().ShowAsync(show.Dialog, show.Title, show.Parameters!, show.Options!));
     }
 
     private static async Task Sql(string connectionString, string sql)

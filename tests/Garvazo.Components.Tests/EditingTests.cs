@@ -177,9 +177,9 @@ public class EditingTests : IAsyncLifetime, IConsumer<AddNotification>
     }
 
     [Fact]
-    public void JsonViewerShowsACellAsATree()
+    public async Task JsonViewerShowsACellAsATree()
     {
-        using var context = new BunitContext();
+        await using var context = new BunitContext();
         context.Services.AddMudServices();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Render<MudPopoverProvider>();

@@ -31,6 +31,7 @@ public class PlansAnalyzeDataTests : IAsyncLifetime
         await Sql(DbString, """
             CREATE TABLE orders (id int PRIMARY KEY, name text);
             INSERT INTO orders VALUES (1, 'b'), (2, 'c'), (3, 'a');
+            ANALYZE orders;
             CREATE TABLE people (id serial PRIMARY KEY, name varchar(50), age int, born date);
             """);
     }
@@ -127,7 +128,7 @@ public class PlansAnalyzeDataTests : IAsyncLifetime
     [Fact]
     public async Task WizardFinishNeedsDatabaseName()
     {
-        using var context = new BunitContext();
+        await using var context = new BunitContext();
         context.Services.AddMudServices();
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Render<MudPopoverProvider>();
@@ -137,7 +138,7 @@ public class PlansAnalyzeDataTests : IAsyncLifetime
 
         IRenderedComponent<MudButton> Button(string text) => dialogs.FindComponents<MudButton>().Single(b => b.Markup.Contains(text));
         Task Set(string label, string value) => dialogs.InvokeAsync(() =>
-            dialogs.FindComponents<MudBaseInput<string>>().Single(c => c.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
+            dialogs.FindComponents<MudBaseInput<string>>().First(c => c.Instance.Label == label).Instance.ValueChanged.InvokeAsync(value));
 
         await dialogs.InvokeAsync(() => Button("Next").Find("button").Click());
         await Set("Table Name", "sales");

@@ -18,7 +18,6 @@ namespace Garvazo.Components.Tests;
 
 public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsumer<AddNotification>, IConsumer<ExpandTable>
 {
-    private static readonly string AppData = Directory.CreateTempSubdirectory("garvazo-querying").FullName;
     private readonly string _file = Path.Combine(Path.GetTempPath(), $"garvazo-people-{Guid.NewGuid():N}.db");
     private readonly List<object> _published = new();
     private ServiceProvider _services = null!;
@@ -29,8 +28,6 @@ public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsum
 
     public async Task InitializeAsync()
     {
-        // ApplicationData (saved tabs, exports) points at a temp folder.
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", AppData);
         await using (var db = new SqliteConnection($"Data Source={_file}"))
         {
             await db.OpenAsync();
@@ -41,7 +38,6 @@ public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsum
 
         _services = new ServiceCollection()
             .AddGarvazoComponents<MemoryConnections>()
-            .AddSingleton<IQuerySaveService, QuerySaveService>()
             .AddMessageBus(typeof(QueryState).Assembly)
             .BuildServiceProvider();
         Bus.Subscribe<CopyToClipboard>(this);
@@ -145,7 +141,7 @@ public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsum
         query.ConnectionId = _connection.Id;
         query.Query = "SELECT p. FROM people p";
         var list = await _services.GetRequiredService<SqlCompletionService>()
-            .ProvideCompletionItems("", new BlazorMonaco.Position { LineNumber = 1, Column = 10 }, new());
+            .ProvideCompletionItems(query.Query, new BlazorMonaco.Position { LineNumber = 1, Column = 10 });
         Assert.Equal(["id", "name"], list.Suggestions.Select(s => s.LabelAsString));
     }
 

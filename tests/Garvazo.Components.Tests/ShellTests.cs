@@ -66,24 +66,15 @@ public class ShellTests : IAsyncLifetime
     [Fact]
     public async Task ShowSystemTablesSurvivesRestart()
     {
-        var settings = Services.GetRequiredService<BrowserSettings>();
-        var original = settings.ShowSystemTables;
         var changes = 0;
         Services.GetRequiredService<SettingsState>().SettingsChanged += _ => changes++;
         var dialogs = Render<MudDialogProvider>();
         await dialogs.InvokeAsync(() => Services.GetRequiredService<IDialogService>().ShowAsync<SettingsDialog>("Settings"));
-        try
-        {
-            dialogs.Find("input[type=checkbox]").Change(!original);
 
-            dialogs.WaitForAssertion(() => Assert.Equal(1, changes));
-            Assert.Equal(!original, new SettingsProvider().GetSettings<BrowserSettings>().ShowSystemTables);
-        }
-        finally
-        {
-            settings.ShowSystemTables = original;
-            await Services.GetRequiredService<ISettingsProvider>().SaveSettingsAsync(settings);
-        }
+        dialogs.Find("input[type=checkbox]").Change(true);
+
+        dialogs.WaitForAssertion(() => Assert.Equal(1, changes));
+        Assert.True(new SettingsProvider().GetSettings<BrowserSettings>().ShowSystemTables);
     }
 
     [Fact]

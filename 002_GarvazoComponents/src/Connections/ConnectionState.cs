@@ -4,6 +4,7 @@ using Garvazo.Components.Querying;
 using Garvazo.Contracts.Connections;
 using Garvazo.Contracts.Database;
 using Garvazo.Contracts.Queries;
+using Microsoft.Data.Sqlite;
 
 namespace Garvazo.Components.Connections;
 
@@ -89,8 +90,11 @@ public class ConnectionState
         }
     }
 
-    /// <summary>Runs the query's text on its connection, inside its open transaction if it has one. SQL errors come back as Success=false with Error; cancellation as Cancelled=true.</summary>
-    public async Task<QueryResult> ExecuteQueryAsync(QueryModel query, CancellationToken cancellationToken = default)
+    /// <summary>Runs the query's text on its connection, inside its open transaction if it has one, off the caller's thread. SQL errors come back as Success=false with Error; cancellation as Cancelled=true.</summary>
+    public Task<QueryResult> ExecuteQueryAsync(QueryModel query, CancellationToken cancellationToken = default) =>
+        Task.Run(() => RunQueryAsync(query, cancellationToken));
+
+    private async Task<QueryResult> RunQueryAsync(QueryModel query, CancellationToken cancellationToken)
     {
         var result = new QueryResult();
         DbConnection? owned = null;
@@ -108,6 +112,12 @@ public class ConnectionState
                 command = owned.CreateCommand();
             }
 
+            // SQLite runs on the calling thread and ignores Cancel, so cancelling interrupts it instead.
+            await using var interrupt = cancellationToken.Register(() =>
+            {
+                if (command.Connection is SqliteConnection { Handle: { } handle })
+                    SQLitePCL.raw.sqlite3_interrupt(handle);
+            });
             await using (command)
             {
                 command.CommandText = query.Query;

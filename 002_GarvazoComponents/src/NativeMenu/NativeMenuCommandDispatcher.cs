@@ -46,6 +46,10 @@ public class NativeMenuCommandDispatcher(IMessageBus bus, QueryState queryState)
                 return bus.PublishAsync(new PromptRenameActiveQuery());
             case MenuItemIds.EditFormat:
                 return bus.PublishAsync(new FormatQuery(active!));
+            case MenuItemIds.EditMode when active?.EditMetadata != null:
+                active.EditMetadata.IsEditMode = !active.EditMetadata.IsEditMode;
+                queryState.NotifyStateChanged();
+                return Task.CompletedTask;
             case MenuItemIds.ToolsHistoryClear:
                 return bus.PublishAsync(new ClearHistory());
             case MenuItemIds.ToolsPluginsOpenDir:

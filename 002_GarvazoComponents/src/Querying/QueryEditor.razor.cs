@@ -75,7 +75,9 @@ public partial class QueryEditor : ComponentBase, IDisposable
         {
             _completionRegistered = true;
             await BlazorMonaco.Languages.Global.RegisterCompletionItemProvider(JS, new LanguageSelector("sql"),
-                new CompletionItemProvider(new List<string> { "." }, Completion.ProvideCompletionItems, item => Task.FromResult(item)));
+                new CompletionItemProvider(new List<string> { "." },
+                    async (_, position, _) => await Completion.ProvideCompletionItems(await _editor!.GetValue(), position),
+                    item => Task.FromResult(item)));
         }
     }
 

@@ -15,7 +15,11 @@ public class SqlCompletionService(ConnectionState connections, QueryState querie
     private static readonly Regex TableReference = new(@"\b(?:FROM|JOIN|UPDATE|INTO)\s+([\w.""]+)(?:\s+(?:AS\s+)?(\w+))?", RegexOptions.IgnoreCase);
     private static readonly Regex Keyword = new(@"\b(SELECT|FROM|JOIN|INTO|UPDATE|TABLE|WHERE|ON|AND|OR|BY|SET|HAVING)\b", RegexOptions.IgnoreCase);
 
-    public async Task<CompletionList> ProvideCompletionItems(string modelUri, Position position, CompletionContext context)
+    /// <summary>
+    /// The items for the cursor at <paramref name="position"/> in <paramref name="text"/>, the
+    /// editor's current text.
+    /// </summary>
+    public async Task<CompletionList> ProvideCompletionItems(string text, Position position)
     {
         var list = new CompletionList { Suggestions = new() };
         var query = queries.Active;
@@ -24,14 +28,14 @@ public class SqlCompletionService(ConnectionState connections, QueryState querie
         if (connection == null || database == null) return list;
         if (!database.TablesLoaded) await connections.LoadTablesAsync(connection, database);
 
-        var before = TextBefore(query!.Query, position);
+        var before = TextBefore(text, position);
         var word = Regex.Match(before, @"\w*$").Value;
         var (sqlContext, qualifier) = Classify(before[..^word.Length]);
 
         var columnTables = sqlContext switch
         {
-            SqlContext.DotQualified => ReferencedTables(query.Query, database, qualifier),
-            SqlContext.ColumnPosition => ReferencedTables(query.Query, database, null),
+            SqlContext.DotQualified => ReferencedTables(text, database, qualifier),
+            SqlContext.ColumnPosition => ReferencedTables(text, database, null),
             _ => new List<TableInfo>()
         };
 

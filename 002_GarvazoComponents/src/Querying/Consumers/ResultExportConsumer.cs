@@ -23,7 +23,7 @@ public class ResultExportConsumer(QueryState queries, IMessageBus bus) :
     private static readonly JsonSerializerOptions JsonOptions = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
     public static string ExportFolder =>
-        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Garvazo", "exports");
+        Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Garvazo", "exports");
 
     public Task Consume(CopyQueryToClipboard message) =>
         (message.Query ?? queries.Active) is { } query ? bus.PublishAsync(new CopyToClipboard(query.Query)) : Task.CompletedTask;

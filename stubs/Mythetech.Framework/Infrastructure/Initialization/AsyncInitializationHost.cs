@@ -16,9 +16,13 @@ public interface IAsyncInitializationHost
 /// </summary>
 public class AsyncInitializationHost(SettingsProvider settings) : IAsyncInitializationHost
 {
-    public Task InitializeAsync()
+    /// <summary>
+    /// Yields first, as the host's own start-up does, so the page renders its dialog host before
+    /// the caller goes on.
+    /// </summary>
+    public async Task InitializeAsync()
     {
+        await Task.Yield();
         settings.Load();
-        return Task.CompletedTask;
     }
 }
