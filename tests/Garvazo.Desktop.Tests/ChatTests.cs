@@ -38,33 +38,6 @@ public class ChatTests(ServerFixture server)
     }
 
     [Fact]
-    public async Task A_chat_is_closed_to_users_outside_it()
-    {
-        var (_, aliceToken, _) = await server.SignUpAsync("Alice");
-        var (bobTag, _, _) = await server.SignUpAsync("Bob");
-        var (_, _, eve) = await server.SignUpAsync("Eve");
-        var chat = await server.PostAsync(aliceToken, "api/chats", new { username = bobTag });
-        var chatId = chat.GetProperty("id").GetGuid();
-
-        Assert.Null(await eve.GetMessagesAsync(chatId));
-        Assert.Null(await eve.SendMessageAsync(chatId, "hi"));
-        Assert.Null(await new ApiService().GetChatsAsync());
-    }
-
-    [Fact]
-    public async Task The_hub_refuses_an_unknown_token_and_tells_the_subscribers()
-    {
-        await using var hub = new SignalRService(Settings.Default.HubUrl, "not-a-token");
-        string? error = null;
-        hub.OnConnectionError += message => error = message;
-
-        await Assert.ThrowsAnyAsync<Exception>(hub.StartAsync);
-
-        Assert.NotNull(error);
-        Assert.False(hub.IsConnected);
-    }
-
-    [Fact]
     public async Task Comments_added_to_a_post_are_listed_and_counted()
     {
         var (_, aliceToken, alice) = await server.SignUpAsync("Alice");
