@@ -113,14 +113,16 @@ public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsum
     [Fact]
     public async Task TabsSurviveRestart()
     {
+        // As the connection panel opens a Select Top 1000 tab.
         var query = Queries.AddQuery("Orders report");
+        query.ConnectionId = _connection.Id;
         query.Query = "SELECT * FROM people";
-        await Queries.Save(query);
+        await Bus.PublishAsync(new FocusQuery(query));
 
         var restarted = new QueryState(new QuerySaveService());
         await restarted.InitializeAsync();
         var loaded = Assert.Single(restarted.Queries, q => q.Id == query.Id);
-        Assert.Equal(("Orders report", "SELECT * FROM people"), (loaded.Name, loaded.Query));
+        Assert.Equal(("Orders report", _connection.Id, "SELECT * FROM people"), (loaded.Name, loaded.ConnectionId, loaded.Query));
     }
 
     [Fact]

@@ -116,13 +116,13 @@ public partial class QueryEditor : ComponentBase, IDisposable
         return string.IsNullOrEmpty(parts![1]) ? connection.Name : $"{connection.Name} / {parts[1]}";
     }
 
-    private void SelectTarget(string target)
+    private async Task SelectTarget(string target)
     {
         if (Active == null) return;
         var parts = target.Split('|', 2);
         Active.ConnectionId = Guid.Parse(parts[0]);
         Active.DatabaseName = string.IsNullOrEmpty(parts[1]) ? null : parts[1];
-        QueryState.NotifyStateChanged();
+        await QueryState.Save(Active);
     }
 
     private Task BeginTransaction() => Bus.PublishAsync(new StartTransaction(Active!));

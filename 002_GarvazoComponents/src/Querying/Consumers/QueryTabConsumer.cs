@@ -40,10 +40,13 @@ public class QueryTabConsumer(QueryState queries, IMessageBus bus) :
         return Task.CompletedTask;
     }
 
-    public Task Consume(FocusQuery message)
+    /// <summary>
+    /// The publisher has set up the tab (connection, database, text), so it is stored as it is.
+    /// </summary>
+    public async Task Consume(FocusQuery message)
     {
+        await queries.Save(message.Query);
         queries.SetActive(message.Query);
-        return Task.CompletedTask;
     }
 
     public Task Consume(PromptRenameQuery message) => PromptRename(message.Query);
