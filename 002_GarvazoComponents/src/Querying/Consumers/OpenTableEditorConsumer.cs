@@ -26,6 +26,7 @@ public class OpenTableEditorConsumer(ConnectionState connections, QueryState que
         try
         {
             query.Query = (await provider.Commands.GenerateSelectTopScript(message.DatabaseName, message.Schema, message.TableName, 1000)).Trim();
+            await queries.Save(query);
             var columns = await provider.GetColumnsAsync(connections.GetConnectionString(connection, message.DatabaseName), message.Schema, message.TableName);
 
             query.IsExecuting = true;
