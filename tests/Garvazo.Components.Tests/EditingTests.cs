@@ -39,7 +39,7 @@ public class EditingTests : IAsyncLifetime, IConsumer<AddNotification>
         await Sql(DbString, """
             CREATE TABLE customers (id serial PRIMARY KEY, name text);
             CREATE TABLE orders (id serial PRIMARY KEY, name text, customer_id int REFERENCES customers(id));
-            INSERT INTO customers (id, name) VALUES (7, 'Ann');
+            INSERT INTO customers (id, name) VALUES (7, 'Ann'), (8, 'Bob');
             INSERT INTO orders (name, customer_id) VALUES ('a', 7), ('b', 7), ('c', NULL);
             """);
 
@@ -140,6 +140,23 @@ public class EditingTests : IAsyncLifetime, IConsumer<AddNotification>
         Assert.Equal("Ann", row!["name"]);
         Assert.NotNull(await service.FetchReferencedRowAsync(_connection.Id, _db, "public.customers", "id", "7"));
         Assert.Null(await service.FetchReferencedRowAsync(_connection.Id, _db, "public.customers", "id", 99));
+    }
+
+    [Fact]
+    public async Task ForeignKeyPanelShowsTheRowOfEachValueClicked()
+    {
+        await using var context = new BunitContext();
+        context.Services.AddMudServices().AddGarvazoComponents<MemoryConnections>().AddSingleton(Connections).AddSingleton(Bus);
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Render<MudPopoverProvider>();
+        var panel = context.Render<RequestContextPanel.RequestContextPanel>();
+
+        foreach (var (value, shown) in new (object, string)[] { (7, "name: Ann"), (8, "name: Bob"), (99, "No row found") })
+        {
+            var detail = new RequestContextPanel.ForeignKeyDetail("q", "customer_id", "public.customers", "id", value, _connection.Id, _db);
+            await panel.InvokeAsync(() => panel.Instance.OpenForeignKeyDetailView(detail));
+            panel.WaitForAssertion(() => Assert.Contains(shown, panel.Markup));
+        }
     }
 
     [Fact]

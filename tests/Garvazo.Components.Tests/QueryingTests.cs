@@ -83,8 +83,10 @@ public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsum
         Assert.Equal(["id", "name"], query.Result.Columns);
 
         query.Query = "SELECT * FROM nope";
+        query.ActualPlan = new() { PlanContent = "SCAN people" };
         await Bus.PublishAsync(new RunQuery());
         Assert.Contains("no such table: nope", query.Result!.Error);
+        Assert.Null(query.ActualPlan);
 
         var history = _services.GetRequiredService<HistoryState>().Queries;
         Assert.Equal(2, history.Count);

@@ -1,3 +1,4 @@
+using Blazor.Diagrams.Components.Renderers;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -90,6 +91,16 @@ public class PlanNodeWidget : ComponentBase
             builder.AddAttribute(42, CssScope);
             builder.AddContent(43, keyProperty);
             builder.CloseElement();
+        }
+
+        // The ports give the links between a node and its children their ends.
+        foreach (var port in Node.Ports)
+        {
+            builder.OpenComponent<PortRenderer>(44);
+            builder.SetKey(port);
+            builder.AddComponentParameter(45, "Port", port);
+            builder.AddComponentParameter(46, "Class", "plan-node-port");
+            builder.CloseComponent();
         }
 
         builder.CloseElement();

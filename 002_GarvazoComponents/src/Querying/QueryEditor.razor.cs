@@ -81,11 +81,24 @@ public partial class QueryEditor : ComponentBase, IDisposable
         }
     }
 
+    /// <summary>
+    /// Applies the typed changes to the shown text at once, so a run that follows them uses the
+    /// whole text; a flush is the text set from the query and is skipped.
+    /// </summary>
     private async Task ContentChanged(ModelContentChangedEvent args)
     {
-        if (_editor == null || Active == null) return;
+        if (_editor == null || Active == null || args.IsFlush) return;
 
-        var text = await _editor.GetValue();
+        var text = _shownText ?? "";
+        foreach (var change in args.Changes)
+        {
+            if (change.RangeOffset + change.RangeLength > text.Length)
+            {
+                text = await _editor.GetValue();
+                break;
+            }
+            text = text.Remove(change.RangeOffset, change.RangeLength).Insert(change.RangeOffset, change.Text);
+        }
         if (text == Active.Query) return;
 
         var wasDirty = Active.IsDirty;

@@ -25,6 +25,7 @@ public partial class RequestContextPanel : IDisposable
     private ForeignKeyViewer _fkViewer = null!;
     
     private string? _pendingTab;
+    private bool _refreshForeignKey;
     
     [Inject]
     private GlobalAppState AppState { get; set; } = null!;
@@ -76,6 +77,9 @@ public partial class RequestContextPanel : IDisposable
             else if (tab == ForeignKeyView)
             {
                 _fkViewer?.ReInitialize();
+                // A new value on the column already shown is fetched only on request.
+                if (_refreshForeignKey) _ = _fkViewer?.RefreshData();
+                _refreshForeignKey = false;
             }
         }
     }
@@ -126,6 +130,7 @@ public partial class RequestContextPanel : IDisposable
     public void OpenForeignKeyDetailView(ForeignKeyDetail foreignKeyDetail, List<ForeignKeyInfo>? availableForeignKeys = null)
     {
         _queryName = foreignKeyDetail.QueryName;
+        _refreshForeignKey = _foreignKeyDetail?.SourceColumn == foreignKeyDetail.SourceColumn;
         _foreignKeyDetail = foreignKeyDetail;
         // Null becomes an empty list so the viewer always receives a list.
         _availableForeignKeys = availableForeignKeys ?? [];

@@ -199,9 +199,6 @@ public class JsonViewer : ComponentBase
                 body.AddAttribute(72, "ChildContent", (RenderFragment)(guarded =>
                 {
                     guarded.OpenComponent<StandaloneCodeEditor>(73);
-                    // A fixed element id means two formatted viewers on one page share the same
-                    // id.
-                    guarded.AddComponentParameter(74, "Id", "query-json");
                     guarded.AddComponentParameter(75, "CssClass", "h-100 w-100 flex-grow-1");
                     guarded.AddComponentParameter(76, "ConstructionOptions", new Func<StandaloneCodeEditor, StandaloneEditorConstructionOptions>(EditorConstructionOptions));
                     // The editor starts empty; content is only set once OnDidInit fires.

@@ -8,7 +8,7 @@ using Mythetech.Framework.Infrastructure.MessageBus;
 namespace Garvazo.Components.Querying.Consumers;
 
 /// <summary>
-/// Runs the active query on its connection and publishes <see cref="QueryExecuted"/> when it ends.
+/// Runs the active query on its connection, dropping the plans of its earlier text, and publishes <see cref="QueryExecuted"/> when it ends.
 /// A running query is stopped through <see cref="Cancel"/>.
 /// </summary>
 public class RunQueryConsumer(ConnectionState connections, QueryState queries, IMessageBus bus) : IConsumer<RunQuery>
@@ -25,6 +25,8 @@ public class RunQueryConsumer(ConnectionState connections, QueryState queries, I
         query.IsExecuting = true;
         query.ExecutionStartTime = DateTimeOffset.Now;
         query.ExecutionEndTime = null;
+        query.EstimatedPlan = null;
+        query.ActualPlan = null;
         queries.NotifyStateChanged();
 
         try

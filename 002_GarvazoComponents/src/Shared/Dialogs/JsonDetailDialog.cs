@@ -21,18 +21,21 @@ public class JsonDetailDialog : ComponentBase
         builder.OpenComponent<MudDialog>(0);
         builder.AddComponentParameter(1, "DialogContent", (RenderFragment)(content =>
         {
-            content.OpenComponent<JsonViewer>(2);
-            content.AddComponentParameter(3, "Json", Json);
-            content.AddComponentParameter(4, "ViewMode", ViewMode);
-            content.AddComponentParameter(5, "ShowExpandButton", false);
-            content.AddComponentParameter(6, "ViewModeChanged", EventCallback.Factory.Create<string>(this, mode => ViewMode = mode));
+            content.OpenElement(2, "div");
+            content.AddAttribute(3, "class", "json-detail-dialog");
+            content.OpenComponent<JsonViewer>(4);
+            content.AddComponentParameter(5, "Json", Json);
+            content.AddComponentParameter(6, "ViewMode", ViewMode);
+            content.AddComponentParameter(7, "ShowExpandButton", false);
+            content.AddComponentParameter(8, "ViewModeChanged", EventCallback.Factory.Create<string>(this, mode => ViewMode = mode));
             content.CloseComponent();
+            content.CloseElement();
         }));
-        builder.AddComponentParameter(7, "DialogActions", (RenderFragment)(actions =>
+        builder.AddComponentParameter(9, "DialogActions", (RenderFragment)(actions =>
         {
-            actions.OpenComponent<MudButton>(8);
-            actions.AddComponentParameter(9, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MudDialog.Close()));
-            actions.AddComponentParameter(10, "ChildContent", (RenderFragment)(button => button.AddContent(11, "Close")));
+            actions.OpenComponent<MudButton>(10);
+            actions.AddComponentParameter(11, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => MudDialog.Close()));
+            actions.AddComponentParameter(12, "ChildContent", (RenderFragment)(button => button.AddContent(13, "Close")));
             actions.CloseComponent();
         }));
         builder.CloseComponent();
