@@ -60,7 +60,29 @@ namespace Garvazo.Desktop
                         AddMessage(message);
                 });
                 _signalR.OnNewChatCreated += chat => Dispatcher.Invoke(() => _chats.Add(chat));
+                _signalR.OnReconnecting += text => Dispatcher.Invoke(() => StatusText.Text = text);
+                _signalR.OnDisconnected += text => Dispatcher.Invoke(() => StatusText.Text = text);
+                _signalR.OnReconnected += _ => Dispatcher.Invoke(RejoinChat);
                 await _signalR.StartAsync();
+                RejoinChat();
+            }
+            catch (Exception ex)
+            {
+                StatusText.Text = $"Ошибка: {ex.Message}";
+            }
+        }
+
+        /// <summary>
+        /// A new hub connection is in no chat group, and a join asked for before it connected was
+        /// dropped, so the open chat is joined again.
+        /// </summary>
+        private async void RejoinChat()
+        {
+            StatusText.Text = "";
+            try
+            {
+                if (_signalR != null && _currentChat != null)
+                    await _signalR.JoinChatAsync(_currentChat.Id);
             }
             catch (Exception ex)
             {
@@ -116,6 +138,67 @@ namespace Garvazo.Desktop
             ChatsList.SelectedItem = null;
             ShowPosts(true);
             await LoadPostsAsync();
+        }
+
+        private async void SearchBox_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            var text = SearchBox.Text.Trim();
+            SearchResults.ItemsSource = null;
+            SearchResults.Visibility = Visibility.Collapsed;
+            if (text.Length == 0) return;
+
+            try
+            {
+                var found = await _apiService.SearchAsync(text);
+                // An answer to text typed over meanwhile is dropped.
+                if (found == null || SearchBox.Text.Trim() != text) return;
+                // Only people and channels can be opened from here.
+                var items = found.Users.Concat(found.Channels).ToList();
+                SearchResults.ItemsSource = items;
+                SearchResults.Visibility = items.Count > 0 ? Visibility.Visible : Visibility.Collapsed;
+            }
+            catch (Exception ex)
+            {
+                StatusText.Text = $"Ошибка: {ex.Message}";
+            }
+        }
+
+        /// <summary>
+        /// A user opens the private chat with him, created when the two have none; a channel opens
+        /// as if chosen in the Channels tab.
+        /// </summary>
+        private async void SearchResults_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (SearchResults.SelectedItem is not SearchItem item) return;
+            SearchBox.Text = "";
+
+            try
+            {
+                if (item.Type == "channel")
+                {
+                    // Reloaded, as the channel may be newer than the list.
+                    var channels = await _apiService.GetChannelsAsync();
+                    ChannelsList.ItemsSource = channels;
+                    ChannelsTab.IsSelected = true;
+                    ChannelsList.SelectedItem = channels?.FirstOrDefault(c => c.Id == item.Id);
+                    return;
+                }
+                var chat = await _apiService.CreateChatAsync(item.Username);
+                if (chat == null)
+                {
+                    StatusText.Text = "Чат не открыт";
+                    return;
+                }
+                var listed = _chats.FirstOrDefault(c => c.Id == chat.Id);
+                if (listed == null)
+                    _chats.Add(listed = chat);
+                ChatsTab.IsSelected = true;
+                ChatsList.SelectedItem = listed;
+            }
+            catch (Exception ex)
+            {
+                StatusText.Text = $"Ошибка: {ex.Message}";
+            }
         }
 
         private async Task LoadPostsAsync()

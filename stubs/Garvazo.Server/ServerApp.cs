@@ -107,6 +107,7 @@ public static class ServerApp
             if (string.IsNullOrWhiteSpace(r.Content)) return Error(400, "Пустой пост");
             return store.AddPost(id, Me(c), r.Content) is { } post ? Results.Ok(post) : Error(403, "Публиковать может только владелец канала");
         });
+        api.MapGet("/search", (HttpContext c, string? query) => store.Search(Me(c), query));
         api.MapGet("/posts/{id:guid}/comments", (Guid id) =>
             store.Comments(id) is { } comments ? Results.Ok(comments) : Error(404, "Пост не найден"));
         api.MapPost("/posts/{id:guid}/comments", (HttpContext c, Guid id, ContentRequest r) =>

@@ -175,6 +175,23 @@ public class Store
         return channel;
     }
 
+    /// <summary>
+    /// Confirmed users other than the searcher by name or @username, and channels by name; an
+    /// empty query finds nothing.
+    /// </summary>
+    public object Search(User user, string? query)
+    {
+        var text = (query ?? "").Trim();
+        bool Has(string value, string part) => part.Length > 0 && value.Contains(part, StringComparison.OrdinalIgnoreCase);
+        lock (_gate)
+            return new
+            {
+                Users = _users.Where(u => u.Verified && u != user && (Has(u.Username, text) || Has(u.UsernameTag, text.TrimStart('@'))))
+                    .Select(u => new { u.Id, Name = u.Username, Username = u.UsernameTag, Type = "user", u.AvatarUrl }).ToList(),
+                Channels = _channels.Where(c => Has(c.Name, text)).Select(c => new { c.Id, c.Name, Type = "channel" }).ToList()
+            };
+    }
+
     public List<Post>? Posts(Guid channelId)
     {
         lock (_gate) return _channels.FirstOrDefault(c => c.Id == channelId)?.Posts.ToList();

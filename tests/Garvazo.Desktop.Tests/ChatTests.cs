@@ -13,7 +13,7 @@ public class ChatTests(ServerFixture server)
     [Fact]
     public async Task A_new_chat_and_its_message_reach_the_other_user_through_the_hub()
     {
-        var (_, aliceToken, alice) = await server.SignUpAsync("Alice");
+        var (_, _, alice) = await server.SignUpAsync("Alice");
         var (bobTag, bobToken, bob) = await server.SignUpAsync("Bob");
         await using var bobHub = new SignalRService(Settings.Default.HubUrl, bobToken);
         var newChat = new TaskCompletionSource<ChatDto>();
@@ -22,7 +22,7 @@ public class ChatTests(ServerFixture server)
         bobHub.OnMessageReceived += (chatId, message) => received.TrySetResult((chatId, message));
         await bobHub.StartAsync();
 
-        await server.PostAsync(aliceToken, "api/chats", new { username = "@" + bobTag });
+        await alice.CreateChatAsync("@" + bobTag);
         var chat = await newChat.Task.WaitAsync(Timeout);
         Assert.Equal("Alice", chat.Name);
         await bobHub.JoinChatAsync(chat.Id);
@@ -35,6 +35,21 @@ public class ChatTests(ServerFixture server)
         Assert.Equal("Alice", message.SenderName);
         Assert.Equal(chat.Id, Assert.Single((await bob.GetChatsAsync())!).Id);
         Assert.Equal(sent.Id, Assert.Single((await bob.GetMessagesAsync(chat.Id))!).Id);
+    }
+
+    [Fact]
+    public async Task A_user_found_by_search_gets_a_chat_with_the_searcher()
+    {
+        var (aliceTag, _, alice) = await server.SignUpAsync("Alice");
+        var (_, _, bob) = await server.SignUpAsync("Bob");
+
+        var found = Assert.Single((await bob.SearchAsync("@" + aliceTag))!.Users);
+        Assert.Equal("👤 Alice", $"{found.TypeIcon} {found.Name}");
+        var chat = await bob.CreateChatAsync(found.Username);
+
+        Assert.Equal("Alice", chat!.Name);
+        Assert.Equal(chat.Id, Assert.Single((await alice.GetChatsAsync())!).Id);
+        Assert.Equal(chat.Id, (await bob.CreateChatAsync(found.Username))!.Id);
     }
 
     [Fact]

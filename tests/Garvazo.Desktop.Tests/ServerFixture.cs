@@ -45,7 +45,7 @@ public sealed class ServerFixture : IAsyncLifetime
     }
 
     /// <summary>
-    /// Calls the server directly, for what the desktop program only reads: chats, channels, posts.
+    /// Calls the server directly, for what the desktop program only reads: channels and posts.
     /// </summary>
     public async Task<JsonElement> PostAsync(string token, string path, object body)
     {

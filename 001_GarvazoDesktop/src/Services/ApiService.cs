@@ -82,6 +82,14 @@ public class ApiService
         return (await SendAsync<List<ChatDto>>(HttpMethod.Get, "api/chats")).result;
     }
 
+    /// <summary>
+    /// The private chat with the user of that @username; the server reuses one the two already have.
+    /// </summary>
+    public async Task<ChatDto?> CreateChatAsync(string username)
+    {
+        return (await SendAsync<ChatDto>(HttpMethod.Post, "api/chats", new { username })).result;
+    }
+
     public async Task<List<MessageDto>?> GetMessagesAsync(Guid chatId)
     {
         return (await SendAsync<List<MessageDto>>(HttpMethod.Get, $"api/chats/{chatId}/messages")).result;
@@ -100,6 +108,11 @@ public class ApiService
     public async Task<List<ChannelPostDto>?> GetChannelPostsAsync(Guid channelId)
     {
         return (await SendAsync<List<ChannelPostDto>>(HttpMethod.Get, $"api/channels/{channelId}/posts")).result;
+    }
+
+    public async Task<GlobalSearchResponse?> SearchAsync(string query)
+    {
+        return (await SendAsync<GlobalSearchResponse>(HttpMethod.Get, $"api/search?query={Uri.EscapeDataString(query)}")).result;
     }
 
     public async Task<List<PostCommentDto>?> GetPostCommentsAsync(Guid postId)
