@@ -18,7 +18,7 @@ using Color = MudBlazor.Color;
 
 namespace Garvazo.Components;
 
-public class MainLayout : LayoutComponentBase, IDisposable
+public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connections.Events.ConnectionHealthChanged>
 {
     [Inject]
     protected GlobalAppState AppState { get; set; } = null!;
@@ -354,6 +354,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         Settings.SettingsChanged += HandleSettingsChanged;
         Plugins.StateChanged += OnPluginStateChanged;
         ConnectionState.ConnectionStateChanged += HandleConnectionStateChanged;
+        Bus.Subscribe<Connections.Events.ConnectionHealthChanged>(this);
 
         // Copies the plugin enablement from saved settings into plugin state when the layout
         // starts.
@@ -441,6 +442,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         Settings.SettingsChanged -= HandleSettingsChanged;
         Plugins.StateChanged -= OnPluginStateChanged;
         ConnectionState.ConnectionStateChanged -= HandleConnectionStateChanged;
+        Bus.Unsubscribe<Connections.Events.ConnectionHealthChanged>(this);
     }
 
     private void OnPluginStateChanged(object? sender, EventArgs e)
@@ -473,6 +475,11 @@ public class MainLayout : LayoutComponentBase, IDisposable
 
         StateHasChanged();
     }
+
+    /// <summary>
+    /// A connection's badge follows its health; the monitor reports from its timer, off the renderer's context.
+    /// </summary>
+    public Task Consume(Connections.Events.ConnectionHealthChanged message) => InvokeAsync(StateHasChanged);
 
 
     protected async Task HandleColorModeChanged(string s)

@@ -142,6 +142,15 @@ public class ConnectionTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task RefreshListsLoadedTablesAgain()
+    {
+        await _state.LoadTablesAsync(_sqlite, _sqlite.Databases[0]);
+        await _state.ExecuteQueryAsync(new QueryModel { ConnectionId = _sqlite.Id, DatabaseName = "main", Query = "CREATE TABLE toys (id INTEGER)" });
+        await _state.RefreshDatabaseAsync(_sqlite);
+        Assert.Equal(["people", "pets", "toys"], Assert.Single(_sqlite.Databases).Tables.Select(t => t.DisplayName));
+    }
+
+    [Fact]
     public async Task RollbackLeavesTheRowAndCommitKeepsTheChange()
     {
         var query = new QueryModel { ConnectionId = _pg.Id, DatabaseName = _db, Query = "UPDATE orders SET name = 'x' WHERE id = 1" };
@@ -171,6 +180,21 @@ public class ConnectionTests : IAsyncLifetime
         var change = Assert.Single(_bus.Published.OfType<ConnectionHealthChanged>());
         Assert.Equal((_sqlite.Id, ConnectionHealthStatus.ConnectionFailed, ConnectionHealthStatus.Healthy),
             (change.ConnectionId, change.NewStatus, change.OldStatus));
+        Assert.False(_sqlite.Active);
+    }
+
+    [Fact]
+    public async Task AnUnreadableDatabaseIsReportedOnItsOwnAndOnlyAnUnreachableServerMarksTheConnectionDown()
+    {
+        await Sql(Server, $"ALTER DATABASE {_db} ALLOW_CONNECTIONS false");
+        NpgsqlConnection.ClearAllPools();
+        var database = _pg.Databases.Single(d => d.Name == _db);
+        await _state.LoadTablesAsync(_pg, database);
+        Assert.Contains("not currently accepting connections", database.Error);
+        Assert.True(_pg.Active);
+
+        _sqlite.ConnectionString = $"Data Source={_folder}/missing/people.db";
+        await _state.LoadTablesAsync(_sqlite, _sqlite.Databases[0]);
         Assert.False(_sqlite.Active);
     }
 

@@ -133,6 +133,7 @@ public partial class ConnectionPanel : ComponentBase, IConsumer<ExpandDatabase>,
         try
         {
             var result = await HealthMonitor.CheckConnectionHealthAsync(Connection);
+            var oldStatus = Connection.HealthStatus;
 
             // Update connection state
             Connection.Active = result.IsHealthy;
@@ -145,6 +146,8 @@ public partial class ConnectionPanel : ComponentBase, IConsumer<ExpandDatabase>,
             // Stored even when healthy, where it may be null; the tooltip then falls back to the
             // health status text.
             _lastError = result.ErrorMessage;
+            if (Connection.HealthStatus != oldStatus)
+                await MessageBus.PublishAsync(new ConnectionHealthChanged(Connection.Id, Connection.HealthStatus, oldStatus, result.ErrorMessage));
 
             // If reconnected, reload the database tree
             if (result.IsHealthy)

@@ -220,10 +220,24 @@ public class ConnectionState
         return held.Info with { Status = commit ? TransactionStatus.Committed : TransactionStatus.RolledBack };
     }
 
-    /// <summary>Reloads the connection's databases; their schema loads again when expanded.</summary>
+    /// <summary>Reloads the connection's databases and the parts of their schema that were loaded; the rest loads when expanded.</summary>
     public async Task RefreshDatabaseAsync(ConnectionModel connection)
     {
+        var before = connection.Databases.ToDictionary(d => d.Name);
         await LoadDatabasesAsync(connection);
+        foreach (var database in connection.Databases)
+        {
+            if (!before.TryGetValue(database.Name, out var was) || was == database)
+                continue;
+            if (was.TablesLoaded)
+                await LoadTablesAsync(connection, database);
+            if (was.IndexesLoaded)
+                await LoadIndexesAsync(connection, database);
+            if (was.RoutinesLoaded)
+                await LoadRoutinesAsync(connection, database);
+            foreach (var table in database.Tables.Where(t => was.LoadedColumnTables.Contains(t.DisplayName)))
+                await LoadColumnsAsync(connection, database, table.Schema, table.Name);
+        }
         ConnectionStateChanged?.Invoke();
     }
 
@@ -257,17 +271,28 @@ public class ConnectionState
         });
 
     /// <summary>
-    /// Runs a schema load on the database; a failure marks the connection down instead of throwing.
+    /// Runs a schema load on the database; a failure is kept as the database's error instead of thrown,
+    /// and marks the connection down only when its server can't be reached either.
     /// </summary>
     private async Task LoadAsync(ConnectionModel connection, DatabaseModel database, Func<IDatabaseProvider, string, Task> load)
     {
         try
         {
             await load(GetProvider(connection.Type), GetConnectionString(connection, database.Name));
+            database.Error = null;
         }
-        catch (Exception)
+        catch (Exception e)
         {
-            SetHealth(connection, false);
+            database.Error = e.Message;
+            try
+            {
+                await using var server = GetProvider(connection.Type).CreateConnection(connection.ConnectionString);
+                await server.OpenAsync();
+            }
+            catch (Exception)
+            {
+                SetHealth(connection, false);
+            }
             ConnectionStateChanged?.Invoke();
         }
     }

@@ -107,10 +107,10 @@ public partial class SqliteProvider : IDatabaseProvider, IDatabaseCommands
     }
 
     /// <summary>
-    /// Attaches a new file named after the database beside the main file.
+    /// The file is its one database, so no other can be added to the connection.
     /// </summary>
-    public Task<string> GenerateCreateDatabaseScript(string databaseName) => Task.FromResult(
-        $"ATTACH DATABASE (SELECT rtrim(file, replace(file, '/', '')) FROM pragma_database_list WHERE name = 'main') || '{databaseName.Replace("'", "''")}.db' AS {QuoteIdentifier(databaseName)}");
+    public Task<string> GenerateCreateDatabaseScript(string databaseName) =>
+        Task.FromException<string>(new NotSupportedException("A SQLite connection has one database."));
 
     /// <summary>
     /// Schemas are ignored; a SERIAL default is left to the rowid.

@@ -29,6 +29,11 @@ public class DatabaseModel
     public List<RoutineInfo> Routines { get; set; } = new();
 
     public bool RoutinesLoaded { get; set; }
+
+    /// <summary>
+    /// Why the last schema load of this database failed; null once one succeeds.
+    /// </summary>
+    public string? Error { get; set; }
 }
 
 public record TableInfo(string Schema, string Name)
