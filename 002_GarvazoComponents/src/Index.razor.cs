@@ -334,15 +334,15 @@ public class Index : ComponentBase, IDisposable, IAsyncDisposable,
     }
 
     /// <summary>
-    /// Returns true when the focused element is an input, a textarea or contenteditable. A failed
-    /// JS call counts as not focused, so the shortcut still fires.
+    /// Returns true when the focused element is an input, a textarea, contenteditable or inside the
+    /// query editor. A failed JS call counts as not focused, so the shortcut still fires.
     /// </summary>
     private async Task<bool> IsInputFieldFocusedAsync()
     {
         try
         {
             return await JS.InvokeAsync<bool>("eval",
-                "document.activeElement && (document.activeElement.tagName === 'INPUT' || document.activeElement.tagName === 'TEXTAREA' || document.activeElement.isContentEditable)");
+                "!!document.activeElement && (document.activeElement.tagName === 'INPUT' || document.activeElement.tagName === 'TEXTAREA' || document.activeElement.isContentEditable || !!document.activeElement.closest('.monaco-editor'))");
         }
         catch
         {

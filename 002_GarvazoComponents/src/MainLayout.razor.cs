@@ -18,7 +18,7 @@ using Color = MudBlazor.Color;
 
 namespace Garvazo.Components;
 
-public class MainLayout : LayoutComponentBase, IDisposable
+public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<ViewHistory>
 {
     [Inject]
     protected GlobalAppState AppState { get; set; } = null!;
@@ -354,6 +354,7 @@ public class MainLayout : LayoutComponentBase, IDisposable
         Settings.SettingsChanged += HandleSettingsChanged;
         Plugins.StateChanged += OnPluginStateChanged;
         ConnectionState.ConnectionStateChanged += HandleConnectionStateChanged;
+        Bus.Subscribe<ViewHistory>(this);
 
         // Copies the plugin enablement from saved settings into plugin state when the layout
         // starts.
@@ -441,6 +442,14 @@ public class MainLayout : LayoutComponentBase, IDisposable
         Settings.SettingsChanged -= HandleSettingsChanged;
         Plugins.StateChanged -= OnPluginStateChanged;
         ConnectionState.ConnectionStateChanged -= HandleConnectionStateChanged;
+        Bus.Unsubscribe<ViewHistory>(this);
+    }
+
+    public Task Consume(ViewHistory message)
+    {
+        _activePanelId = "history";
+        AppState.SideBarOpen = true;
+        return InvokeAsync(StateHasChanged);
     }
 
     private void OnPluginStateChanged(object? sender, EventArgs e)

@@ -9,6 +9,7 @@ using Garvazo.Contracts.Connections;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
 using Mythetech.Framework.Infrastructure.MessageBus;
+using Mythetech.Framework.Infrastructure.Plugins;
 using Mythetech.Framework.Infrastructure.Settings;
 
 namespace Garvazo.Components.Tests;
@@ -64,6 +65,37 @@ public class ShellTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task ViewHistoryMenuShowsHistoryPanel()
+    {
+        _ctx.ComponentFactories.AddStub<NativeMenuDispatcher>();
+        Services.GetRequiredService<GlobalAppState>().SideBarOpen = false;
+        var layout = Render<MainLayout>();
+
+        await layout.InvokeAsync(() => Menu.HandleMenuItemClickAsync(MenuItemIds.ToolsHistoryView));
+
+        layout.WaitForAssertion(() => Assert.Contains("No History", layout.Markup));
+    }
+
+    [Fact]
+    public async Task ImportedPluginIsKeptInPluginsFolder()
+    {
+        var dialogs = Render<MudDialogProvider>();
+        Render<MenuCommandProvider>();
+        var plugins = Services.GetRequiredService<PluginState>();
+
+        foreach (var file in new[] { typeof(MainLayout).Assembly.Location, typeof(ShellTests).Assembly.Location })
+        {
+            var click = dialogs.InvokeAsync(() => Menu.HandleMenuItemClickAsync(MenuItemIds.ToolsPluginsImport));
+            dialogs.WaitForAssertion(() => dialogs.Find("input").Input(file));
+            dialogs.FindAll("button").Single(b => b.TextContent.Trim() == "Open").Click();
+            await click;
+        }
+
+        Assert.Equal([Path.GetFileName(typeof(ShellTests).Assembly.Location)], Directory.GetFiles(plugins.PluginDirectory!).Select(Path.GetFileName));
+        Assert.True(Assert.Single(plugins.Plugins).IsEnabled);
+    }
+
+    [Fact]
     public async Task ShowSystemTablesSurvivesRestart()
     {
         var changes = 0;
@@ -88,6 +120,11 @@ public class ShellTests : IAsyncLifetime
         state.IsDarkMode = true;
 
         Assert.Equal([true], seen);
+    }
+
+    public class TestPlugin : PluginManifest
+    {
+        public TestPlugin() => Id = "tests";
     }
 
     private class NoConnections : IConnectionService

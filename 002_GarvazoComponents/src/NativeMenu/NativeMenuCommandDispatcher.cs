@@ -50,6 +50,8 @@ public class NativeMenuCommandDispatcher(IMessageBus bus, QueryState queryState)
                 active.EditMetadata.IsEditMode = !active.EditMetadata.IsEditMode;
                 queryState.NotifyStateChanged();
                 return Task.CompletedTask;
+            case MenuItemIds.ToolsHistoryView:
+                return bus.PublishAsync(new ViewHistory());
             case MenuItemIds.ToolsHistoryClear:
                 return bus.PublishAsync(new ClearHistory());
             case MenuItemIds.ToolsPluginsOpenDir:

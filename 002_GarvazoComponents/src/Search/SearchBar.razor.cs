@@ -41,15 +41,15 @@ public class SearchBar : ComponentBase
         builder.AddComponentParameter(11, "AdornmentIcon", GarvazoIcons.Search);
         builder.AddComponentParameter(12, "AdornmentColor", Color.Primary);
         builder.AddComponentParameter(13, "Value", _search);
+        // A pick, by click or by Enter, runs the result's action and clears the box.
         builder.AddComponentParameter(14, "ValueChanged",
-            EventCallback.Factory.Create<SearchModel>(this, value => _search = value));
+            EventCallback.Factory.Create<SearchModel>(this, value => HandleSearch(_search = value)));
         builder.AddAttribute(15, "ItemTemplate", (RenderFragment<SearchModel>)(item => itemBuilder =>
         {
             itemBuilder.OpenComponent<MudStack>(16);
             itemBuilder.AddComponentParameter(17, "Class", "pa-1");
             itemBuilder.AddComponentParameter(18, "Row", true);
             itemBuilder.AddComponentParameter(19, "AlignItems", (AlignItems?)AlignItems.Center);
-            itemBuilder.AddComponentParameter(20, "onclick", new Func<Task>(() => HandleSearch(item)));
             itemBuilder.AddAttribute(21, "ChildContent", (RenderFragment)(contentBuilder =>
             {
                 contentBuilder.OpenComponent<TooltipIcon>(22);

@@ -1,6 +1,7 @@
 // Stand-in for the maker's Mythetech.Framework: host file services, which a browser host does not have.
 using System.IO.Enumeration;
 using Microsoft.Extensions.Logging;
+using MudBlazor;
 
 namespace Mythetech.Framework.Infrastructure.Files;
 
@@ -26,21 +27,19 @@ public interface IShowFileService
 }
 
 /// <summary>
-/// Answers the next open-file request with the paths set beforehand (none when nothing is set),
-/// keeping those that match a filter, and only the first unless several may be selected.
+/// Asks for one path in a dialog in the page, as a browser has no native file dialog. Cancel, a
+/// blank path or one that matches no filter gives no path.
 /// </summary>
-public class PresetFileOpenService : IFileOpenService
+public class PathDialogFileOpenService(IDialogService dialogs) : IFileOpenService
 {
-    private string[] _next = [];
-
-    public void SetNextPaths(params string[] paths) => _next = paths;
-
-    public Task<string[]> OpenFileAsync(string title, string? initialDirectory, bool multiSelect, FileFilter[] filters)
+    public async Task<string[]> OpenFileAsync(string title, string? initialDirectory, bool multiSelect, FileFilter[] filters)
     {
-        var paths = Interlocked.Exchange(ref _next, []).Where(path => filters.Length == 0 || filters
-            .SelectMany(f => f.Patterns)
-            .Any(pattern => FileSystemName.MatchesSimpleExpression(pattern, Path.GetFileName(path))));
-        return Task.FromResult((multiSelect ? paths : paths.Take(1)).ToArray());
+        var parameters = new DialogParameters { { nameof(FilePathDialog.FilePath), initialDirectory ?? "" } };
+        var dialog = await dialogs.ShowAsync<FilePathDialog>(title, parameters, new DialogOptions { MaxWidth = MaxWidth.Small, FullWidth = true });
+        if (await dialog.Result is not { Canceled: false, Data: string path } || string.IsNullOrWhiteSpace(path)) return [];
+        path = path.Trim();
+        return filters.Length == 0 || filters.SelectMany(f => f.Patterns)
+            .Any(pattern => FileSystemName.MatchesSimpleExpression(pattern, Path.GetFileName(path))) ? [path] : [];
     }
 }
 

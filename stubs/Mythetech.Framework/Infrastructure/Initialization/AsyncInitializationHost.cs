@@ -1,4 +1,5 @@
 // Stand-in for the maker's Mythetech.Framework: one-time start-up work of the framework.
+using Mythetech.Framework.Infrastructure.Plugins;
 using Mythetech.Framework.Infrastructure.Settings;
 
 namespace Mythetech.Framework.Infrastructure.Initialization;
@@ -12,10 +13,12 @@ public interface IAsyncInitializationHost
 }
 
 /// <summary>
-/// Loads the settings file.
+/// Loads the settings file and, once, the plugins kept in the plugins folder.
 /// </summary>
-public class AsyncInitializationHost(SettingsProvider settings) : IAsyncInitializationHost
+public class AsyncInitializationHost(SettingsProvider settings, PluginState plugins, PluginLoader loader) : IAsyncInitializationHost
 {
+    private readonly Lazy<Task> _pluginsLoaded = new(() => Task.Run(() => plugins.LoadPluginFolder(loader)));
+
     /// <summary>
     /// Yields first, as the host's own start-up does, so the page renders its dialog host before
     /// the caller goes on.
@@ -24,5 +27,6 @@ public class AsyncInitializationHost(SettingsProvider settings) : IAsyncInitiali
     {
         await Task.Yield();
         settings.Load();
+        await _pluginsLoaded.Value;
     }
 }

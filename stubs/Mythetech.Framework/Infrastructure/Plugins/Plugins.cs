@@ -120,6 +120,20 @@ public class PluginState(ISettingsProvider settingsProvider)
         await SetEnabledAsync(plugin, true);
     }
 
+    /// <summary>
+    /// Adds each plugin kept in the plugins folder, enabled when its id is saved as enabled.
+    /// </summary>
+    internal void LoadPluginFolder(PluginLoader loader)
+    {
+        var enabled = settingsProvider.GetSettings<PluginSettings>().EnabledPlugins;
+        var found = Directory.Exists(PluginDirectory) ? Directory.GetFiles(PluginDirectory, "*.dll") : [];
+        foreach (var plugin in found.Select(loader.LoadPlugin).OfType<PluginInfo>())
+        {
+            plugin.IsEnabled = enabled.Contains(plugin.Manifest!.Id);
+            lock (_plugins) _plugins.Add(plugin);
+        }
+    }
+
     public Task EnablePluginAsync(string pluginId) => SetEnabledAsync(Find(pluginId), true);
 
     public Task DisablePluginAsync(string pluginId) => SetEnabledAsync(Find(pluginId), false);
@@ -181,14 +195,14 @@ public static class PluginRegistrationExtensions
 {
     /// <summary>
     /// Registers <see cref="PluginState"/>, <see cref="PluginLoader"/>, <see cref="IPluginAssetLoader"/>
-    /// (scoped, it talks to the page), <see cref="IFileOpenService"/> and <see cref="IShowFileService"/>.
+    /// and <see cref="IFileOpenService"/> (scoped, they talk to the page) and <see cref="IShowFileService"/>.
     /// </summary>
     public static IServiceCollection AddPluginFramework(this IServiceCollection services)
     {
         services.TryAddSingleton<PluginState>();
         services.TryAddSingleton<PluginLoader>();
         services.TryAddScoped<IPluginAssetLoader, PluginAssetLoader>();
-        services.TryAddSingleton<IFileOpenService, PresetFileOpenService>();
+        services.TryAddScoped<IFileOpenService, PathDialogFileOpenService>();
         services.TryAddSingleton<IShowFileService, LoggingShowFileService>();
         return services;
     }
