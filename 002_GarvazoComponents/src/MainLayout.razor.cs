@@ -18,7 +18,7 @@ using Color = MudBlazor.Color;
 
 namespace Garvazo.Components;
 
-public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connections.Events.ConnectionHealthChanged>
+public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connections.Events.ConnectionHealthChanged>, IConsumer<ViewHistory>
 {
     [Inject]
     protected GlobalAppState AppState { get; set; } = null!;
@@ -355,6 +355,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
         Plugins.StateChanged += OnPluginStateChanged;
         ConnectionState.ConnectionStateChanged += HandleConnectionStateChanged;
         Bus.Subscribe<Connections.Events.ConnectionHealthChanged>(this);
+        Bus.Subscribe<ViewHistory>(this);
 
         // Copies the plugin enablement from saved settings into plugin state when the layout
         // starts.
@@ -443,6 +444,14 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
         Plugins.StateChanged -= OnPluginStateChanged;
         ConnectionState.ConnectionStateChanged -= HandleConnectionStateChanged;
         Bus.Unsubscribe<Connections.Events.ConnectionHealthChanged>(this);
+        Bus.Unsubscribe<ViewHistory>(this);
+    }
+
+    public Task Consume(ViewHistory message)
+    {
+        _activePanelId = "history";
+        AppState.SideBarOpen = true;
+        return InvokeAsync(StateHasChanged);
     }
 
     private void OnPluginStateChanged(object? sender, EventArgs e)
