@@ -286,8 +286,7 @@ public class ConnectionState
             database.Error = e.Message;
             try
             {
-                await using var server = GetProvider(connection.Type).CreateConnection(connection.ConnectionString);
-                await server.OpenAsync();
+                await using var server = await OpenConnectionAsync(connection.Id, null);
             }
             catch (Exception)
             {

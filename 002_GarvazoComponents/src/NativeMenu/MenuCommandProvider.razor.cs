@@ -91,12 +91,6 @@ public partial class MenuCommandProvider : ComponentBase, IDisposable,
             var plugin = PluginLoader.LoadPlugin(path);
             if (plugin != null)
             {
-                // A copy kept in the plugins folder is loaded again at the next start; it is moved
-                // into place, so a file already loaded from there is replaced, not overwritten.
-                var kept = Path.Combine(Plugins.PluginDirectory!, Path.GetFileName(path));
-                Directory.CreateDirectory(Plugins.PluginDirectory!);
-                File.Copy(path, kept + ".tmp", true);
-                File.Move(kept + ".tmp", kept, true);
                 await Plugins.RegisterPluginAsync(plugin);
             }
         }

@@ -107,10 +107,17 @@ public class PluginState(ISettingsProvider settingsProvider)
     public string? PluginDirectory => Path.Combine(SettingsProvider.AppDataFolder, "plugins");
 
     /// <summary>
-    /// Adds the plugin, replacing one with the same id, and enables it.
+    /// Adds the plugin, replacing one with the same id, and enables it. Its file is kept in the
+    /// plugins folder, to be loaded again at the next start; the copy is moved into place, so a
+    /// file already loaded from there is replaced, not overwritten.
     /// </summary>
     public async Task RegisterPluginAsync(PluginInfo plugin)
     {
+        var kept = Path.Combine(PluginDirectory!, Path.GetFileName(plugin.Assembly.Location));
+        Directory.CreateDirectory(PluginDirectory!);
+        File.Copy(plugin.Assembly.Location, kept + ".tmp", true);
+        File.Move(kept + ".tmp", kept, true);
+
         lock (_plugins)
         {
             _plugins.RemoveAll(p => p.Manifest is not null && p.Manifest.Id == plugin.Manifest?.Id);
