@@ -46,10 +46,10 @@ public class ChannelPostDto
     // Для отображения
     public string ViewsText => Views > 0 ? $"👁 {Views}" : "";
     /// <summary>
-    /// Formats CreatedAt as deserialized, without a time zone conversion. A post at 5 March 14:07
+    /// Formats CreatedAt in local time, as PostCommentDto does. A post at 5 March 14:07 local time
     /// shows as "05.03 14:07", with no year.
     /// </summary>
-    public string DisplayTime => CreatedAt.ToString("dd.MM HH:mm");
+    public string DisplayTime => CreatedAt.ToLocalTime().ToString("dd.MM HH:mm");
     /// <summary>
     /// Assumes Attachments is not null. The initializer covers JSON that omits the field.
     /// </summary>
