@@ -110,6 +110,7 @@ namespace Garvazo.Desktop
                         // with a false result.
                         await Task.Delay(2000);
                         IsVerified = false;
+                        _timer?.Stop();
                         DialogResult = false;
                         Close();
                     }
@@ -172,6 +173,7 @@ namespace Garvazo.Desktop
         private void CloseButton_Click(object sender, RoutedEventArgs e)
         {
             IsVerified = false;
+            _timer?.Stop();
             // Setting DialogResult closes a window shown with ShowDialog; the explicit Close call
             // follows it.
             DialogResult = false;

@@ -500,9 +500,12 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
             return;
         }
 
-        // "system" is treated the same as "dark" here; any value other than "dark" or "system"
-        // sets light mode. Comparison ignores case.
-        AppState.IsDarkMode = s.Equals("dark", StringComparison.OrdinalIgnoreCase) || s.Equals("system", StringComparison.OrdinalIgnoreCase);
+        // "system" follows the browser's colour preference; any value other than "dark" or
+        // "system" sets light mode. Comparison ignores case.
+        if (s.Equals("system", StringComparison.OrdinalIgnoreCase))
+            await AppState.SetSystemColorMode();
+        else
+            AppState.IsDarkMode = s.Equals("dark", StringComparison.OrdinalIgnoreCase);
 
         StateHasChanged();
     }

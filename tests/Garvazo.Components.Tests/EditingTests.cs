@@ -10,6 +10,7 @@ using Garvazo.Components.Shared.Snackbar.Commands;
 using Garvazo.Contracts.Connections;
 using Garvazo.Contracts.Database;
 using Garvazo.Contracts.Extensions;
+using Garvazo.Contracts.Queries;
 using Garvazo.Contracts.Queries.Editing;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
@@ -157,6 +158,12 @@ public class EditingTests : IAsyncLifetime, IConsumer<AddNotification>
             await panel.InvokeAsync(() => panel.Instance.OpenForeignKeyDetailView(detail));
             panel.WaitForAssertion(() => Assert.Contains(shown, panel.Markup));
         }
+
+        List<ForeignKeyInfo> keys = [new("customer_id", "public.customers", "id"), new("order_id", "public.orders", "id")];
+        await panel.InvokeAsync(() => panel.Instance.OpenForeignKeyDetailView(new RequestContextPanel.ForeignKeyDetail("q", "customer_id", "public.customers", "id", 1, _connection.Id, _db), keys));
+        panel.WaitForAssertion(() => Assert.Contains("No row found in public.customers", panel.Markup));
+        await panel.InvokeAsync(() => panel.FindComponent<MudSelect<string>>().Instance.ValueChanged.InvokeAsync("order_id"));
+        panel.WaitForAssertion(() => Assert.Contains("name: a", panel.Markup), TimeSpan.FromSeconds(10));
     }
 
     [Fact]
@@ -201,11 +208,56 @@ public class EditingTests : IAsyncLifetime, IConsumer<AddNotification>
         context.JSInterop.Mode = JSRuntimeMode.Loose;
         context.Render<MudPopoverProvider>();
 
-        var viewer = context.Render<JsonViewer>(p => p.Add(v => v.Json, """{"name":"Ann","meta":{},"tags":["a","b"]}"""));
+        var viewer = context.Render<JsonViewer>(p => p.Add(v => v.Json, """{"name":"Ann","meta":{},"tags":["a","b"],"at":1700000000123}"""));
 
         Assert.Contains("name: Ann", viewer.Markup);
+        Assert.Contains("at: 1700000000123", viewer.Markup);
         Assert.Contains("meta: Object Empty", viewer.Markup);
         Assert.Equal(2, viewer.FindAll(".mud-treeview-item-content").Count(e => e.TextContent.Contains("tags: Array 2")));
+    }
+
+    [Fact]
+    public async Task JsonViewerFormattedModeSurvivesModeSwitchesAndInvalidJson()
+    {
+        await using var context = new BunitContext();
+        context.Services.AddMudServices();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.JSInterop.Setup<bool>("eval", _ => true).SetResult(true);
+        context.JSInterop.Setup<string>("blazorMonaco.editor.getValue", _ => true).SetResult("stale");
+        context.Render<MudPopoverProvider>();
+        var viewer = context.Render<JsonViewer>(p => p.Add(v => v.Json, "{not json").Add(v => v.ViewMode, "formatted"));
+        var modes = viewer.FindComponent<MudToggleGroup<string>>();
+
+        viewer.WaitForAssertion(() => Assert.Contains(SetValues(context), a => Equals(a[1], "{not json")));
+        var first = SetValues(context).Single()[0];
+        await viewer.InvokeAsync(() => modes.Instance.ValueChanged.InvokeAsync("raw"));
+        viewer.Find("button").Click();
+        Assert.Contains(context.JSInterop.Invocations, i => i.Identifier.Contains("copyToClipboard") && Equals(i.Arguments[0], "{not json"));
+        await viewer.InvokeAsync(() => modes.Instance.ValueChanged.InvokeAsync("formatted"));
+
+        viewer.WaitForAssertion(() => Assert.Equal(2, SetValues(context).Count));
+        Assert.NotEqual(first, SetValues(context)[1][0]);
+    }
+
+    private static List<IReadOnlyList<object?>> SetValues(BunitContext context) =>
+        context.JSInterop.Invocations.Where(i => i.Identifier == "blazorMonaco.editor.setValue").Select(i => i.Arguments).ToList();
+
+    [Fact]
+    public async Task ResultTableFollowsAnEditStateSuppliedLater()
+    {
+        await using var context = new BunitContext();
+        context.Services.AddMudServices().AddSingleton(Bus);
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Render<MudPopoverProvider>();
+        var row = new Dictionary<string, object> { ["name"] = "before" };
+        var result = new QueryResult { Columns = ["name"], Rows = [row], RowCount = 1, Success = true };
+        var table = context.Render<QueryResultTable>(p => p.Add(t => t.Result, result).Add(t => t.QueryName, "q"));
+        var edit = new EditState();
+
+        table.Render(p => p.Add(t => t.EditState, edit));
+        await table.InvokeAsync(() => edit.UpdateCell(0, "name", "after", row));
+
+        table.WaitForAssertion(() => Assert.Contains("after", table.Markup));
     }
 
     private string DbString => new NpgsqlConnectionStringBuilder(Server) { Database = _db }.ConnectionString;

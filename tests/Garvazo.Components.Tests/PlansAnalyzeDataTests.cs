@@ -6,6 +6,7 @@ using Garvazo.Components.Scaffolding.DataGeneration;
 using Garvazo.Components.Visualization;
 using Garvazo.Contracts.Connections;
 using Garvazo.Contracts.Database;
+using Garvazo.Contracts.Queries;
 using Garvazo.Engine.Aggregation;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
@@ -91,6 +92,28 @@ public class PlansAnalyzeDataTests : IAsyncLifetime
         Assert.Equal(["East", "West"], sum.Labels);
         Assert.Equal([15d, 7d], sum.Values);
         Assert.Equal([2d, 1d], engine.Aggregate(result, "region", "amount", AggregateFunction.Count).Values);
+    }
+
+    [Fact]
+    public async Task AnalyzeFollowsTheColumnsOfANewResult()
+    {
+        await using var context = new BunitContext();
+        context.Services.AddMudServices();
+        context.JSInterop.Mode = JSRuntimeMode.Loose;
+        context.Render<MudPopoverProvider>();
+        QueryResult Result(string group, string measure) => new()
+        {
+            Columns = [group, measure],
+            Rows = [new() { [group] = "East", [measure] = 10d }, new() { [group] = "West", [measure] = 7d }],
+            RowCount = 2,
+            Success = true
+        };
+        var panel = context.Render<AnalyzePanel>(p => p.Add(a => a.Result, Result("region", "amount")));
+
+        panel.Render(p => p.Add(a => a.Result, Result("city", "total")));
+        panel.FindAll("button").Single(b => b.TextContent.Trim() == "Analyze").Click();
+
+        Assert.Equal(["East", "West"], panel.FindComponent<ResultChart>().Instance.Result!.Labels);
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using Bunit;
 using Garvazo.Components.Connections;
 using Garvazo.Components.Connections.Commands;
 using Garvazo.Components.History;
@@ -12,6 +13,7 @@ using Garvazo.Contracts.Connections;
 using Garvazo.Contracts.Database;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
+using MudBlazor.Services;
 using Mythetech.Framework.Infrastructure.MessageBus;
 
 namespace Garvazo.Components.Tests;
@@ -147,6 +149,18 @@ public class QueryingTests : IAsyncLifetime, IConsumer<CopyToClipboard>, IConsum
         var list = await _services.GetRequiredService<SqlCompletionService>()
             .ProvideCompletionItems(query.Query, new BlazorMonaco.Position { LineNumber = 1, Column = 10 });
         Assert.Equal(["id", "name"], list.Suggestions.Select(s => s.LabelAsString));
+    }
+
+    [Fact]
+    public async Task TimerTicksOnceTheQueryStarts()
+    {
+        await using var context = new BunitContext();
+        context.Services.AddMudServices();
+        var timer = context.Render<QueryTimer>();
+
+        timer.Render(p => p.Add(t => t.StartTime, DateTimeOffset.Now));
+
+        timer.WaitForAssertion(() => Assert.Matches(@"^\d+\.\ds$", timer.Find("span").TextContent), TimeSpan.FromSeconds(5));
     }
 
     [Fact]

@@ -5,6 +5,7 @@ using Garvazo.Components.NativeMenu;
 using Garvazo.Components.Querying;
 using Garvazo.Components.Settings;
 using Garvazo.Components.Settings.Domains;
+using Garvazo.Components.Shared;
 using Garvazo.Contracts.Connections;
 using Microsoft.Extensions.DependencyInjection;
 using MudBlazor;
@@ -120,6 +121,34 @@ public class ShellTests : IAsyncLifetime
         state.IsDarkMode = true;
 
         Assert.Equal([true], seen);
+    }
+
+    [Fact]
+    public async Task SystemColorModeFollowsTheBrowser()
+    {
+        _ctx.ComponentFactories.AddStub<NativeMenuDispatcher>();
+        var state = Services.GetRequiredService<GlobalAppState>();
+        var layout = Render<MainLayout>();
+        await layout.InvokeAsync(() => state.IsDarkMode = true);
+
+        await layout.InvokeAsync(() => layout.FindComponents<MudMenu>().Single(m => m.Instance.ActivationEvent == MouseEvent.MouseOver).Instance.OpenMenuAsync(EventArgs.Empty));
+        await layout.InvokeAsync(() => layout.FindComponent<MudToggleGroup<string>>().Instance.ValueChanged.InvokeAsync("system"));
+
+        Assert.False(state.IsDarkMode);
+    }
+
+    [Fact]
+    public void InputButtonCancelKeepsTheBoundValue()
+    {
+        var value = "kept";
+        IRenderedComponent<InputButton> input = null!;
+        input = _ctx.Render<InputButton>(p => p.Add(b => b.Value, value).Add(b => b.ValueChanged, (string v) => input.Render(q => q.Add(b => b.Value, value = v))));
+        input.Find("button").Click();
+
+        input.Find("input").Input("typed");
+        input.FindAll("button").First().Click();
+
+        Assert.Equal("kept", value);
     }
 
     public class TestPlugin : PluginManifest

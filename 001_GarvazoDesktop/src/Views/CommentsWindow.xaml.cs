@@ -37,11 +37,9 @@ namespace Garvazo.Desktop.Views
                     CommentsItemsControl.ItemsSource = comments;
                 }
             }
-            catch
+            catch (Exception ex)
             {
-                // A failed load shows the "No comments yet" text but leaves any earlier list in
-                // place.
-                NoCommentsText.Visibility = Visibility.Visible;
+                MessageBox.Show("Ошибка загрузки комментариев: " + ex.Message);
             }
         }
 

@@ -51,9 +51,13 @@ namespace Garvazo.Desktop.Views
                 bitmap.CacheOption = BitmapCacheOption.OnLoad;
                 bitmap.EndInit();
                 SourceImage.Source = bitmap;
+                _currentFilePath = path;
                 ResetPosition();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Ошибка загрузки: " + ex.Message);
+            }
         }
 
         private void ResetPosition()
@@ -80,7 +84,6 @@ namespace Garvazo.Desktop.Views
             var dialog = new OpenFileDialog { Filter = "Image files (*.png;*.jpg;*.jpeg)|*.png;*.jpg;*.jpeg" };
             if (dialog.ShowDialog() == true)
             {
-                _currentFilePath = dialog.FileName;
                 LoadImage(dialog.FileName);
             }
         }

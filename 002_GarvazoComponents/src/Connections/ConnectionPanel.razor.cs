@@ -233,7 +233,7 @@ public partial class ConnectionPanel : ComponentBase, IConsumer<ExpandDatabase>,
     private async Task CreateTable(DatabaseModel database)
     {
         // The generated table is always "NewTable" in schema "public" with an Id and a Name
-        // column, and the result of executing it is not checked.
+        // column.
         var provider = ConnectionState.GetProvider(Connection.Type);
         var createScript = await provider.Commands.GenerateCreateTableScript(
             database.Name,
@@ -252,7 +252,14 @@ public partial class ConnectionPanel : ComponentBase, IConsumer<ExpandDatabase>,
             Query = createScript
         };
 
-        await ConnectionState.ExecuteQueryAsync(queryModel);
+        var queryResult = await ConnectionState.ExecuteQueryAsync(queryModel);
+        if (!string.IsNullOrWhiteSpace(queryResult.Error))
+        {
+            Snackbar.AddGarvazoNotification(queryResult.Error, Severity.Error);
+            return;
+        }
+
+        await RefreshTable(database);
     }
 
     private async Task SelectTop1000(string databaseName, TableInfo table)

@@ -15,6 +15,7 @@ public partial class QueryPlanVisualizer : ComponentBase
     private BlazorDiagram? _diagram;
     private QueryPlanTree? _planTree;
     private QueryPlanNode? _selectedNode;
+    private QueryPlan? _shownPlan;
 
     private const int NodeVerticalSpacing = 120;
     private const int NodeHorizontalSpacing = 300;
@@ -51,6 +52,10 @@ public partial class QueryPlanVisualizer : ComponentBase
     {
         if (Plan is null)
             return;
+
+        // A different plan drops the node selected in the previous one.
+        if (Plan != _shownPlan) _selectedNode = null;
+        _shownPlan = Plan;
 
         // A provider without plan parsing, or a null parse result, leaves _planTree null, and the
         // raw plan text is shown instead.

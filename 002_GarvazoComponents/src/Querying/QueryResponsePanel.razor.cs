@@ -166,9 +166,8 @@ public class QueryResponsePanel : ComponentBase, IDisposable
         builder.AddComponentParameter(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => _activeTab = Messages));
         builder.CloseComponent();
 
-        // Plan tabs appear only when the active query carries that plan. BuildActiveTab still
-        // checks the key alone, so a stale EstimatedPlan or ActualPlan key passes a null plan to
-        // the visualizer.
+        // Plan tabs appear only when the active query carries that plan, and BuildActiveTab
+        // checks the same, so a stale EstimatedPlan or ActualPlan key renders no tab content.
         if (State.Active.EstimatedPlan != null)
         {
             builder.OpenComponent<MudTabPanel>(6);
@@ -237,14 +236,14 @@ public class QueryResponsePanel : ComponentBase, IDisposable
             builder.AddAttribute(13, "ChildContent", (RenderFragment)(text => text.AddContent(14, State.Active.Result.Error)));
             builder.CloseComponent();
         }
-        else if (_activeTab == EstimatedPlan)
+        else if (_activeTab == EstimatedPlan && State.Active.EstimatedPlan != null)
         {
             builder.OpenComponent<QueryPlanVisualizer>(15);
             builder.AddComponentParameter(16, "Plan", State.Active.EstimatedPlan);
             builder.AddComponentParameter(17, "DatabaseType", GetActiveDatabaseType());
             builder.CloseComponent();
         }
-        else if (_activeTab == ActualPlan)
+        else if (_activeTab == ActualPlan && State.Active.ActualPlan != null)
         {
             builder.OpenComponent<QueryPlanVisualizer>(18);
             builder.AddComponentParameter(19, "Plan", State.Active.ActualPlan);

@@ -62,22 +62,30 @@ public partial class QueryResultTable : ComponentBase, IDisposable
     private Dictionary<string, object>? _contextRow;
     private string? _contextColumn;
     private object? _contextValue;
+    private EditState? _subscribedEditState;
 
     
     protected override void OnInitialized()
     {
-        // The handler is attached only if EditState is present at first initialisation. If the
-        // parameter is later supplied or swapped, the new instance is never subscribed and Dispose
-        // unsubscribes from whichever instance it holds then.
+        // The handler is attached to the EditState present at initialisation; OnParametersSet moves
+        // it when the parameter is later supplied or swapped, so Dispose unsubscribes from the
+        // instance it holds then.
         if (EditState is not null)
         {
             EditState.StateChanged += OnEditStateChanged;
         }
+        _subscribedEditState = EditState;
         base.OnInitialized();
     }
 
     protected override void OnParametersSet()
     {
+        if (_subscribedEditState != EditState)
+        {
+            if (_subscribedEditState is not null) _subscribedEditState.StateChanged -= OnEditStateChanged;
+            if (EditState is not null) EditState.StateChanged += OnEditStateChanged;
+            _subscribedEditState = EditState;
+        }
         base.OnParametersSet();
     }
     
@@ -156,7 +164,7 @@ public partial class QueryResultTable : ComponentBase, IDisposable
         if (EditState is null) return;
         
         // Convert empty string to null for nullable columns
-        object? valueToStore = string.IsNullOrEmpty(newValue) ? null : newValue;
+        object? valueToStore = string.IsNullOrEmpty(newValue) && (EditMetadata?.ColumnMetadata.FirstOrDefault(c => c.Name == column)?.IsNullable ?? true) ? null : newValue;
         
         EditState.UpdateCell(rowIndex, column, valueToStore, originalRow);
     }

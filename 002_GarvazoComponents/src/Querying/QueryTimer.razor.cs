@@ -49,19 +49,24 @@ public class QueryTimer : ComponentBase, IDisposable
         builder.CloseComponent();
     }
 
-    protected override void OnInitialized()
+    protected override void OnParametersSet()
     {
         // Only start timer if query hasn't completed
-        if (StartTime.HasValue && !EndTime.HasValue)
+        if (_timer == null && StartTime.HasValue && !EndTime.HasValue)
         {
-            // Started only here, so a component that first receives StartTime after initialization
-            // never ticks, and the timer keeps firing every 100 ms even after EndTime arrives.
+            // Started on the first parameter set that carries a StartTime without an EndTime, and
+            // stopped once EndTime arrives.
             _timer = new System.Threading.Timer(_ =>
             {
                 // The timer callback runs on a thread-pool thread, so the re-render must be
                 // marshalled back through InvokeAsync.
                 InvokeAsync(StateHasChanged);
             }, null, 0, 100);
+        }
+        else if (EndTime.HasValue)
+        {
+            _timer?.Dispose();
+            _timer = null;
         }
     }
 

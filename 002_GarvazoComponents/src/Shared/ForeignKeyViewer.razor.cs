@@ -37,6 +37,7 @@ public class ForeignKeyViewer : ComponentBase
     private string? _rowJson;
     private string _viewMode = "pretty";
     private string _selectedFkColumn = "";
+    private string _fetchedFkColumn = "";
 
     /// <summary>
     /// A fetch runs only when SourceColumn differs from the last one seen, so parent re-renders
@@ -47,9 +48,9 @@ public class ForeignKeyViewer : ComponentBase
     {
         // While Detail is null nothing is fetched and the body falls through to "No data
         // available".
-        if (Detail != null && _selectedFkColumn != Detail.SourceColumn)
+        if (Detail != null && _fetchedFkColumn != Detail.SourceColumn)
         {
-            _selectedFkColumn = Detail.SourceColumn;
+            _selectedFkColumn = _fetchedFkColumn = Detail.SourceColumn;
             await FetchReferencedRow();
         }
         await base.OnParametersSetAsync();
@@ -133,8 +134,8 @@ public class ForeignKeyViewer : ComponentBase
     /// </summary>
     private async Task OnFkColumnChanged(string newColumn)
     {
-        // Because this already equals the new column, a Detail that the parent hands back with
-        // this SourceColumn will not pass the inequality test in OnParametersSetAsync.
+        // The picker shows the new column at once; OnParametersSetAsync compares against the
+        // column last fetched, so the Detail that the parent hands back is still fetched.
         _selectedFkColumn = newColumn;
 
         // Takes the first match, so if two entries share a ColumnName the later ones are

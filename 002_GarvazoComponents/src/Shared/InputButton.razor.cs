@@ -124,10 +124,9 @@ public class InputButton : MudComponentBase
             {
                 content.OpenComponent<MudTextField<string>>(4);
                 content.AddComponentParameter(5, "Value", _value);
-                // The parent's callback is wired straight to the field, so with Immediate each
-                // keystroke goes to the parent and _value is not updated by typing; the parent's
-                // rerender passes the new text back in as Value.
-                content.AddComponentParameter(6, "ValueChanged", ValueChanged);
+                // With Immediate each keystroke updates the working copy; the parent hears of it
+                // only on Save.
+                content.AddComponentParameter(6, "ValueChanged", EventCallback.Factory.Create<string>(this, value => _value = value));
                 content.AddComponentParameter(7, "Label", Label);
                 content.AddComponentParameter(8, "Placeholder", Placeholder);
                 content.AddComponentParameter(9, "Immediate", true);
@@ -258,8 +257,7 @@ public class InputButton : MudComponentBase
     }
 
     /// <summary>
-    /// Restores the parent's value and still raises ValueChanged with it, so a parent that applied
-    /// keystrokes through the wired callback is reset too.
+    /// Restores the parent's value and still raises ValueChanged with it.
     /// </summary>
     private async Task Cancel()
     {

@@ -47,13 +47,11 @@ public class JsonViewer : ComponentBase
     /// </summary>
     private JsonTreeView.JsonTreeView _tree = null!;
     /// <summary>
-    /// Stays pointing at the last editor instance after switching away from formatted mode, so copy
-    /// still reads from it then.
+    /// Cleared when formatted mode is left, since the editor is disposed then; copy then uses Json.
     /// </summary>
     private StandaloneCodeEditor? _editor;
     /// <summary>
-    /// Once true it is never reset, so later parameter and mode changes push content into whatever
-    /// _editor refers to.
+    /// Reset with _editor, so a new editor loads its content through HandleEditorInit.
     /// </summary>
     private bool _editorInitialized;
 
@@ -251,11 +249,18 @@ public class JsonViewer : ComponentBase
     {
         if (_editor != null)
         {
-            // Parse and re-serialize with indentation to pretty-print; invalid JSON after
-            // ParseNestedJson throws here and the content is not set.
-            var jsonDocument = JsonDocument.Parse(Json.ParseNestedJson());
-            var prettyJson = System.Text.Json.JsonSerializer.Serialize(jsonDocument, new JsonSerializerOptions { WriteIndented = true });
-            await _editor.SetValue(prettyJson);
+            // Parse and re-serialize with indentation to pretty-print; invalid JSON is shown as
+            // given.
+            try
+            {
+                var jsonDocument = JsonDocument.Parse(Json.ParseNestedJson());
+                var prettyJson = System.Text.Json.JsonSerializer.Serialize(jsonDocument, new JsonSerializerOptions { WriteIndented = true });
+                await _editor.SetValue(prettyJson);
+            }
+            catch (JsonException)
+            {
+                await _editor.SetValue(Json);
+            }
         }
     }
 
@@ -282,6 +287,11 @@ public class JsonViewer : ComponentBase
     /// </summary>
     private async Task OnViewModeChanged(string newMode)
     {
+        if (newMode != "formatted")
+        {
+            _editor = null;
+            _editorInitialized = false;
+        }
         ViewMode = newMode;
 
         // Only refreshes an editor that has already initialized; a newly created editor loads its
@@ -316,6 +326,11 @@ public class JsonViewer : ComponentBase
         if (ViewMode == "formatted" && _editorInitialized && _editor != null)
         {
             await SetEditorJson();
+        }
+        else if (ViewMode != "formatted")
+        {
+            _editor = null;
+            _editorInitialized = false;
         }
         
         await base.OnParametersSetAsync();

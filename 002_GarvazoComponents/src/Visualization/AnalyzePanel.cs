@@ -140,12 +140,12 @@ public class AnalyzePanel : ComponentBase
     {
         _groupableColumns = _engine.GetGroupableColumns(Result);
         _measurableColumns = _engine.GetMeasurableColumns(Result);
-        // Defaults fill only empty selections, so a choice made earlier survives later parameter
-        // updates, even when the new column lists no longer contain it.
-        if (_groupByColumn == null && _groupableColumns.Count > 0)
-            _groupByColumn = _groupableColumns[0];
-        if (_measureColumn == null && _measurableColumns.Count > 0)
-            _measureColumn = _measurableColumns[0];
+        // Defaults fill empty selections and replace ones the new column lists no longer contain,
+        // so a choice made earlier survives later parameter updates only while its column stays.
+        if (_groupByColumn == null || !_groupableColumns.Contains(_groupByColumn))
+            _groupByColumn = _groupableColumns.FirstOrDefault();
+        if (_measureColumn == null || !_measurableColumns.Contains(_measureColumn))
+            _measureColumn = _measurableColumns.FirstOrDefault();
     }
 
     /// <summary>

@@ -77,23 +77,23 @@ public class JsonTreeViewNode : ComponentBase
 
                             break;
                         case JsonValueKind.Number:
-                            // Numbers are tried as int, then float, then decimal, and the first
-                            // that fits wins. For example, 3 shows as an int, and 2.5 fails int
-                            // and is shown through float. A number none of them accepts produces
+                            // Numbers are tried as long, then double, then decimal, and the first
+                            // that fits wins. For example, 3 shows as a long, and 2.5 fails long
+                            // and is shown through double. A number none of them accepts produces
                             // no row.
-                            if (child.Value.AsValue().TryGetValue<int>(out var intVal))
+                            if (child.Value.AsValue().TryGetValue<long>(out var longVal))
                             {
                                 __builder.OpenComponent<JsonTreeViewItem>(16);
                                 __builder.AddComponentParameter(17, "Key", child.Key);
-                                __builder.AddComponentParameter(18, "Value", intVal.ToString());
+                                __builder.AddComponentParameter(18, "Value", longVal.ToString());
                                 __builder.AddComponentParameter(19, "Icon", GarvazoIcons.Round("numbers"));
                                 __builder.CloseComponent();
                             }
-                            else if (child.Value.AsValue().TryGetValue<float>(out var floatVal))
+                            else if (child.Value.AsValue().TryGetValue<double>(out var doubleVal))
                             {
                                 __builder.OpenComponent<JsonTreeViewItem>(20);
                                 __builder.AddComponentParameter(21, "Key", child.Key);
-                                __builder.AddComponentParameter(22, "Value", floatVal.ToString());
+                                __builder.AddComponentParameter(22, "Value", doubleVal.ToString());
                                 __builder.AddComponentParameter(23, "Icon", GarvazoIcons.Round("numbers"));
                                 __builder.CloseComponent();
                             }
