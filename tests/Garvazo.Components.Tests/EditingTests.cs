@@ -161,7 +161,7 @@ public class EditingTests : IAsyncLifetime, IConsumer<AddNotification>
 
         List<ForeignKeyInfo> keys = [new("customer_id", "public.customers", "id"), new("order_id", "public.orders", "id")];
         await panel.InvokeAsync(() => panel.Instance.OpenForeignKeyDetailView(new RequestContextPanel.ForeignKeyDetail("q", "customer_id", "public.customers", "id", 1, _connection.Id, _db), keys));
-        panel.WaitForAssertion(() => Assert.Contains("No row found in public.customers", panel.Markup));
+        panel.WaitForAssertion(() => Assert.Contains("No row found in public.customers where id = 1", panel.Markup));
         await panel.InvokeAsync(() => panel.FindComponent<MudSelect<string>>().Instance.ValueChanged.InvokeAsync("order_id"));
         panel.WaitForAssertion(() => Assert.Contains("name: a", panel.Markup), TimeSpan.FromSeconds(10));
     }

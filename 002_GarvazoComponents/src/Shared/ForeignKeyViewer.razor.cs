@@ -74,6 +74,7 @@ public class ForeignKeyViewer : ComponentBase
         // until the fetch finishes.
         StateHasChanged();
 
+        var detail = Detail;
         try
         {
             var row = await ForeignKeyService.FetchReferencedRowAsync(
@@ -83,6 +84,9 @@ public class ForeignKeyViewer : ComponentBase
                 Detail.ReferencedColumn,
                 Detail.ForeignKeyValue
             );
+            // A parent that hands back a new Detail while this fetch runs starts another fetch;
+            // the older result is dropped.
+            if (detail != Detail) return;
 
             // A null result means no matching row, which is shown as an error instead of leaving
             // the panel blank.
