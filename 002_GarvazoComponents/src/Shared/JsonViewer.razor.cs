@@ -327,11 +327,6 @@ public class JsonViewer : ComponentBase
         {
             await SetEditorJson();
         }
-        else if (ViewMode != "formatted")
-        {
-            _editor = null;
-            _editorInitialized = false;
-        }
         
         await base.OnParametersSetAsync();
     }
