@@ -516,7 +516,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
         var dialog = await DialogService.ShowAsync<AppContextPanel.AboutGarvazo>("About", options);
         // The result is awaited only so the method finishes when the dialog closes; its value is
         // unused.
-        var result = await dialog.Result;
+        await dialog.Result;
     }
 
     protected async Task AddConnection()
@@ -535,7 +535,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
             FullWidth = true,
             CloseButton = false
         };
-        var dialog = await DialogService.ShowAsync<Settings.SettingsDialog>("Settings", options);
+        await DialogService.ShowAsync<Settings.SettingsDialog>("Settings", options);
     }
 
     /// <summary>

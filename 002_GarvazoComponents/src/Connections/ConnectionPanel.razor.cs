@@ -269,7 +269,7 @@ public partial class ConnectionPanel : ComponentBase, IConsumer<ExpandDatabase>,
 
         // Produces a title such as "Select Top 1000 - dbo.Orders"; the 1000 here must stay in step
         // with the row count passed to the script generator above.
-        var queryModel = QueryState.AddQuery($"Select Top {1000} - {table.DisplayName}");
+        var queryModel = QueryState.AddQuery($"Select Top 1000 - {table.DisplayName}");
         queryModel.ConnectionId = Connection.Id;
         queryModel.DatabaseName = databaseName;
         queryModel.Query = selectScript.Trim();

@@ -1,7 +1,3 @@
-using System.Collections.Generic;
-using System.Threading;
-using System.Threading.Tasks;
-
 namespace Garvazo.Components.ForeignKeys;
 
 public interface IForeignKeyService
@@ -9,5 +5,5 @@ public interface IForeignKeyService
     /// <summary>
     /// Fetches the row in referencedTable whose referencedColumn matches foreignKeyValue.
     /// </summary>
-    Task<Dictionary<string, object?>?> FetchReferencedRowAsync(System.Guid connectionId, string? database, string referencedTable, string referencedColumn, object? foreignKeyValue, CancellationToken cancellationToken = default);
+    Task<Dictionary<string, object?>?> FetchReferencedRowAsync(Guid connectionId, string? database, string referencedTable, string referencedColumn, object? foreignKeyValue, CancellationToken cancellationToken = default);
 }

@@ -30,7 +30,7 @@ public class HistoryPanel : ComponentBase, IDisposable
         State.HistoryStateChanged -= StateHasChanged;
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         // Sorting happens on every render, and the stored order is left as it is.
         foreach (var query in State.Queries.OrderByDescending(x => x.Timestamp))

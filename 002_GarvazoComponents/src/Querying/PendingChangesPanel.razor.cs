@@ -294,9 +294,6 @@ public class PendingChangesPanel : ComponentBase, IDisposable
 
         try
         {
-            var generator = new SqlChangeGenerator();
-
-            // The preview text comes from this method, not from the generator created above.
             _previewStatements = GenerateSimplePreview();
             _previewError = null;
         }

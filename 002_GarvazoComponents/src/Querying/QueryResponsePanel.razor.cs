@@ -394,12 +394,12 @@ public class QueryResponsePanel : ComponentBase, IDisposable
     /// <summary>
     /// Get the editable query result for the active query.
     /// </summary>
-    private Garvazo.Contracts.Queries.Editing.EditableQueryResult? GetEditableResult()
+    private EditableQueryResult? GetEditableResult()
     {
         if (State.Active?.Result == null || State.Active.EditMetadata == null)
             return null;
 
-        return Garvazo.Contracts.Queries.Editing.EditableQueryResult.FromQueryResult(
+        return EditableQueryResult.FromQueryResult(
             State.Active.Result,
             State.Active.EditMetadata.SourceTable,
             State.Active.EditMetadata.SourceSchema,

@@ -10,6 +10,6 @@ public record QueryChanged
 
 public record QueryExecuted(QueryModel Query);
 
-public record TransactionStarted(System.Guid ConnectionId, TransactionInfo Transaction);
+public record TransactionStarted(Guid ConnectionId, TransactionInfo Transaction);
 
-public record TransactionFinished(System.Guid ConnectionId, TransactionInfo Transaction, bool IsCommitted);
+public record TransactionFinished(Guid ConnectionId, TransactionInfo Transaction, bool IsCommitted);
