@@ -59,7 +59,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
     private MudMenu? _connectionContextMenu;
     private Garvazo.Contracts.Connections.ConnectionModel? _contextMenuConnection;
 
-    protected MudThemeProvider? _theme { get; set; }
+    protected MudThemeProvider? _themeProvider { get; set; }
 
     /// <summary>
     /// Only ever yields "light" or "dark", so the "system" toggle never shows as the selected
@@ -73,7 +73,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
         builder.AddComponentParameter(1, "Theme", Theme);
         builder.AddComponentParameter(2, "IsDarkMode", AppState.IsDarkMode);
         builder.AddComponentParameter(3, "IsDarkModeChanged", EventCallback.Factory.Create<bool>(this, value => AppState.IsDarkMode = value));
-        builder.AddComponentReferenceCapture(4, provider => _theme = (MudThemeProvider)provider);
+        builder.AddComponentReferenceCapture(4, provider => _themeProvider = (MudThemeProvider)provider);
         builder.CloseComponent();
         // The literal line breaks reproduce the whitespace between elements; they carry no
         // behaviour.
@@ -359,7 +359,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
 
         // Copies the plugin enablement from saved settings into plugin state when the layout
         // starts.
-        Plugins.PluginsActive = Settings.PluginState;
+        Plugins.PluginsActive = Settings.PluginsActive;
     }
 
     private void HandleSettingsChanged(Settings.SettingsState s)
@@ -374,7 +374,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
             // The theme provider reference is only assigned once the first render has run, so it
             // is handed to the app state here rather than in OnInitialized, where it would still
             // be null.
-            AppState.SetThemeProvider(_theme);
+            AppState.SetThemeProvider(_themeProvider);
         }
 
         base.OnAfterRender(firstRender);

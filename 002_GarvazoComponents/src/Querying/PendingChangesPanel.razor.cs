@@ -348,8 +348,8 @@ public class PendingChangesPanel : ComponentBase, IDisposable
                     break;
 
                 case ChangeType.Delete:
-                    var whereClause2 = GenerateWherePreview(change.OriginalValues!, EditableResult.PrimaryKeyColumns);
-                    statements.Add($"DELETE FROM \"{EditableResult.SourceTable}\" WHERE {whereClause2}");
+                    var deleteWhereClause = GenerateWherePreview(change.OriginalValues!, EditableResult.PrimaryKeyColumns);
+                    statements.Add($"DELETE FROM \"{EditableResult.SourceTable}\" WHERE {deleteWhereClause}");
                     break;
             }
         }

@@ -86,13 +86,13 @@ public partial class QueryPlanVisualizer : ComponentBase
         _diagram.RegisterComponent<PlanNodeModel, PlanNodeWidget>();
         _diagram.SelectionChanged += OnSelectionChanged;
 
-        var nodePositions = new Dictionary<QueryPlanNode, PlanNodeModel>();
+        var diagramNodes = new Dictionary<QueryPlanNode, PlanNodeModel>();
 
         // Layout and create nodes using a tree-drawing algorithm
-        LayoutNode(_planTree!.Root, 0, 0, nodePositions);
+        LayoutNode(_planTree!.Root, 0, 0, diagramNodes);
 
         // Connect nodes with links
-        ConnectNodes(_planTree.Root, nodePositions);
+        ConnectNodes(_planTree.Root, diagramNodes);
 
         _diagram.Refresh();
     }
@@ -103,14 +103,14 @@ public partial class QueryPlanVisualizer : ComponentBase
     /// Returns the x offset used by this subtree (right edge, for sibling spacing).
     /// </summary>
     private double LayoutNode(QueryPlanNode node, int depth, double xOffset,
-        Dictionary<QueryPlanNode, PlanNodeModel> nodePositions)
+        Dictionary<QueryPlanNode, PlanNodeModel> diagramNodes)
     {
         // A leaf takes the current offset as its x and pushes the next sibling one spacing to the
         // right.
         if (node.Children.Count == 0)
         {
             var diagramNode = CreateDiagramNode(node, xOffset, depth);
-            nodePositions[node] = diagramNode;
+            diagramNodes[node] = diagramNode;
             return xOffset + NodeHorizontalSpacing;
         }
 
@@ -122,17 +122,17 @@ public partial class QueryPlanVisualizer : ComponentBase
         {
             // Each child starts at the right edge returned by its previous sibling, so sibling
             // subtrees never overlap horizontally.
-            xOffset = LayoutNode(child, depth + 1, xOffset, nodePositions);
+            xOffset = LayoutNode(child, depth + 1, xOffset, diagramNodes);
         }
 
         // Center this parent over its children
-        var childXs = node.Children.Select(c => nodePositions[c].Position.X).ToList();
+        var childXs = node.Children.Select(c => diagramNodes[c].Position.X).ToList();
         // The parent sits midway between its first and last child. With children at x 0, 300 and
         // 600, it lands at 300.
         var centerX = (childXs.First() + childXs.Last()) / 2.0;
 
         var parentNode = CreateDiagramNode(node, centerX, depth);
-        nodePositions[node] = parentNode;
+        diagramNodes[node] = parentNode;
 
         // Return at least the start of subtree + one spacing, so parent's siblings don't overlap
         return Math.Max(xOffset, subtreeStartX + NodeHorizontalSpacing);
@@ -142,12 +142,12 @@ public partial class QueryPlanVisualizer : ComponentBase
     {
         // The cost share is a fraction of the tree's total, not a percentage. A zero total gives 0
         // rather than dividing by zero.
-        var costPercent = _planTree!.TotalCost > 0
+        var relativeCost = _planTree!.TotalCost > 0
             ? node.TotalCost / _planTree.TotalCost
             : 0;
 
         // Depth sets the vertical position, so the root is at y 0 and each level sits 120 lower.
-        var diagramNode = new PlanNodeModel(node, costPercent, new Point(x, depth * NodeVerticalSpacing));
+        var diagramNode = new PlanNodeModel(node, relativeCost, new Point(x, depth * NodeVerticalSpacing));
         diagramNode.AddPort(PortAlignment.Top);
         diagramNode.AddPort(PortAlignment.Bottom);
 
@@ -155,16 +155,16 @@ public partial class QueryPlanVisualizer : ComponentBase
         return diagramNode;
     }
 
-    private void ConnectNodes(QueryPlanNode node, Dictionary<QueryPlanNode, PlanNodeModel> nodePositions)
+    private void ConnectNodes(QueryPlanNode node, Dictionary<QueryPlanNode, PlanNodeModel> diagramNodes)
     {
         // Only nodes that were placed by the layout are linked, and recursion stops at any node
         // that has no diagram model.
-        if (!nodePositions.TryGetValue(node, out var parentDiagram))
+        if (!diagramNodes.TryGetValue(node, out var parentDiagram))
             return;
 
         foreach (var child in node.Children)
         {
-            if (nodePositions.TryGetValue(child, out var childDiagram))
+            if (diagramNodes.TryGetValue(child, out var childDiagram))
             {
                 var sourceAnchor = new SinglePortAnchor(parentDiagram.GetPort(PortAlignment.Bottom));
                 var targetAnchor = new SinglePortAnchor(childDiagram.GetPort(PortAlignment.Top));
@@ -172,7 +172,7 @@ public partial class QueryPlanVisualizer : ComponentBase
                 _diagram!.Links.Add(new LinkModel(sourceAnchor, targetAnchor));
                 // Recursion happens only inside the found branch, so descendants of an unplaced
                 // child are never linked.
-                ConnectNodes(child, nodePositions);
+                ConnectNodes(child, diagramNodes);
             }
         }
     }

@@ -10,7 +10,7 @@ public class SettingsState
     /// <summary>
     /// Whether plugins are active; the layout copies it into the plugin state on start.
     /// </summary>
-    public bool PluginState { get; set; } = true;
+    public bool PluginsActive { get; set; } = true;
 
     public void NotifySettingsChanged() => SettingsChanged?.Invoke(this);
 }
