@@ -8,7 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
-using Garvazo.Desktop;
 
 namespace Garvazo.Desktop
 {
@@ -45,7 +44,7 @@ namespace Garvazo.Desktop
             SetupPasswordPlaceholder(LoginPassword, LoginPasswordPlaceholder);
         }
 
-        private void SetPlaceholder(System.Windows.Controls.TextBox tb, string text)
+        private void SetPlaceholder(TextBox tb, string text)
         {
             // Text that already begins with one of the placeholder emojis is treated as a
             // placeholder and replaced, even if the user typed it.
@@ -55,21 +54,21 @@ namespace Garvazo.Desktop
                 // The grey colour 102,102,102 is the only marker of placeholder state; GotFocus
                 // and GetInputText both test for this exact colour, so all three must change
                 // together.
-                tb.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(102, 102, 102));
+                tb.Foreground = new SolidColorBrush(Color.FromRgb(102, 102, 102));
             }
             else
             {
-                tb.Foreground = System.Windows.Media.Brushes.White;
+                tb.Foreground = Brushes.White;
             }
 
             // Handlers are added on every call, so calling this twice for one box attaches
             // duplicate handlers.
             tb.GotFocus += (s, e) =>
             {
-                if (tb.Foreground is System.Windows.Media.SolidColorBrush br && br.Color == System.Windows.Media.Color.FromRgb(102, 102, 102))
+                if (tb.Foreground is SolidColorBrush br && br.Color == Color.FromRgb(102, 102, 102))
                 {
                     tb.Text = "";
-                    tb.Foreground = System.Windows.Media.Brushes.White;
+                    tb.Foreground = Brushes.White;
                 }
             };
 
@@ -78,7 +77,7 @@ namespace Garvazo.Desktop
                 if (string.IsNullOrWhiteSpace(tb.Text))
                 {
                     tb.Text = text;
-                    tb.Foreground = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(102, 102, 102));
+                    tb.Foreground = new SolidColorBrush(Color.FromRgb(102, 102, 102));
                 }
             };
         }
@@ -167,7 +166,7 @@ namespace Garvazo.Desktop
             Dispatcher.Invoke(() =>
             {
                 StatusMessage.Text = message;
-                StatusMessage.Foreground = isSuccess ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.OrangeRed;
+                StatusMessage.Foreground = isSuccess ? Brushes.LightGreen : Brushes.OrangeRed;
             });
         }
 
@@ -349,9 +348,9 @@ namespace Garvazo.Desktop
             Close();
         }
 
-        private void Window_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (e.ButtonState == System.Windows.Input.MouseButtonState.Pressed)
+            if (e.ButtonState == MouseButtonState.Pressed)
             {
                 DragMove();
             }
@@ -382,10 +381,10 @@ namespace Garvazo.Desktop
             RegConfirmPasswordPlaceholder.Visibility = string.IsNullOrEmpty(RegConfirmPassword.Password) ? Visibility.Visible : Visibility.Collapsed;
         }
 
-        private static string GetInputText(System.Windows.Controls.TextBox tb)
+        private static string GetInputText(TextBox tb)
         {
             // A box still showing its placeholder counts as empty input.
-            if (tb.Foreground is System.Windows.Media.SolidColorBrush br && br.Color == System.Windows.Media.Color.FromRgb(102, 102, 102))
+            if (tb.Foreground is SolidColorBrush br && br.Color == Color.FromRgb(102, 102, 102))
                 return "";
             return tb.Text.Trim();
         }

@@ -65,7 +65,7 @@ namespace Garvazo.Desktop
             }
         }
 
-        private void CodeBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+        private void CodeBox_TextChanged(object sender, TextChangedEventArgs e)
         {
             // Verify is enabled only for six characters while the timer is running, so an expired
             // code cannot be submitted.
@@ -180,7 +180,7 @@ namespace Garvazo.Desktop
             Close();
         }
 
-        private void Window_MouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ButtonState == MouseButtonState.Pressed) DragMove();
         }

@@ -64,16 +64,8 @@ namespace Garvazo.Desktop.Views
         {
             Scale.ScaleX = 1.0;
             Scale.ScaleY = 1.0;
-            if (SourceImage.Source is BitmapSource bmp)
-            {
-                Translate.X = 0;
-                Translate.Y = 0;
-            }
-            else
-            {
-                Translate.X = 0;
-                Translate.Y = 0;
-            }
+            Translate.X = 0;
+            Translate.Y = 0;
             ZoomSlider.Value = 1.0;
             if (ZoomValue != null)
                 ZoomValue.Text = "100%";
