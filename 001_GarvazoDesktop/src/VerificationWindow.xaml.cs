@@ -77,7 +77,7 @@ namespace Garvazo.Desktop
             var code = CodeBox.Text.Trim();
             if (string.IsNullOrEmpty(code) || code.Length != 6)
             {
-                ShowError("Введите 6-значный код");
+                ShowStatus("Введите 6-значный код");
                 return;
             }
 
@@ -105,7 +105,7 @@ namespace Garvazo.Desktop
 
                     if (_attempts >= MaxAttempts)
                     {
-                        ShowError("Превышено количество попыток. Регистрация отменена.");
+                        ShowStatus("Превышено количество попыток. Регистрация отменена.");
                         // The two-second pause leaves the message visible before the dialog closes
                         // with a false result.
                         await Task.Delay(2000);
@@ -116,7 +116,7 @@ namespace Garvazo.Desktop
                     }
                     else
                     {
-                        ShowError($"Неверный код. Осталось попыток: {remainingAttempts}");
+                        ShowStatus($"Неверный код. Осталось попыток: {remainingAttempts}");
                         VerifyButton.IsEnabled = true;
                         CodeBox.Focus();
                         CodeBox.SelectAll();
@@ -126,7 +126,7 @@ namespace Garvazo.Desktop
             catch (Exception ex)
             {
                 // Exceptions count against the attempt limit but never close the window.
-                ShowError($"Ошибка: {ex.Message}");
+                ShowStatus($"Ошибка: {ex.Message}");
                 VerifyButton.IsEnabled = true;
             }
         }
@@ -139,7 +139,7 @@ namespace Garvazo.Desktop
                 bool success = await _apiService.ResendCodeAsync(_email, "email");
                 if (success)
                 {
-                    ShowError("Код отправлен повторно", true);
+                    ShowStatus("Код отправлен повторно", true);
                     // A successful resend resets the attempt count and restarts the full
                     // ten-minute timer.
                     _attempts = 0;
@@ -152,18 +152,18 @@ namespace Garvazo.Desktop
                 }
                 else
                 {
-                    ShowError("Не удалось отправить код");
+                    ShowStatus("Не удалось отправить код");
                     ResendButton.IsEnabled = true;
                 }
             }
             catch
             {
-                ShowError("Ошибка отправки кода");
+                ShowStatus("Ошибка отправки кода");
                 ResendButton.IsEnabled = true;
             }
         }
 
-        private void ShowError(string message, bool isSuccess = false)
+        private void ShowStatus(string message, bool isSuccess = false)
         {
             ErrorText.Text = message;
             ErrorText.Foreground = isSuccess ? System.Windows.Media.Brushes.LightGreen : System.Windows.Media.Brushes.OrangeRed;
