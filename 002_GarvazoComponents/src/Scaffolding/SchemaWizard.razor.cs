@@ -51,7 +51,7 @@ public partial class SchemaWizard : ComponentBase
             _activeIndex = _model.Tables.Count;
     }
     private void Cancel() => MudDialog.Cancel();
-    private void FinishAsync()
+    private void Finish()
     {
         _error = null;
         if (!IsValid)

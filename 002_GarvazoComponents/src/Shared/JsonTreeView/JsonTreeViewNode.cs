@@ -21,7 +21,7 @@ public class JsonTreeViewNode : ComponentBase
     [Parameter]
     public bool Sorted { get; set; }
 
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         if (Node is JsonObject)
         {
@@ -44,35 +44,35 @@ public class JsonTreeViewNode : ComponentBase
                                 // position so the renderer can diff between renders. A new call
                                 // needs its own unused constant, and existing ones should not be
                                 // renumbered.
-                                __builder.OpenComponent<JsonTreeViewItem>(0);
-                                __builder.AddComponentParameter(1, "Key", child.Key);
-                                __builder.AddComponentParameter(2, "Value", "null");
-                                __builder.AddComponentParameter(3, "Icon", GarvazoIcons.Round("slash"));
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(0);
+                                builder.AddComponentParameter(1, "Key", child.Key);
+                                builder.AddComponentParameter(2, "Value", "null");
+                                builder.AddComponentParameter(3, "Icon", GarvazoIcons.Round("slash"));
+                                builder.CloseComponent();
                             }
                             else if (DateTime.TryParse(strVal, out var dateVal))
                             {
-                                __builder.OpenComponent<JsonTreeViewItem>(4);
-                                __builder.AddComponentParameter(5, "Key", child.Key);
-                                __builder.AddComponentParameter(6, "Value", dateVal.ToString());
-                                __builder.AddComponentParameter(7, "Icon", GarvazoIcons.Round("calendar_today"));
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(4);
+                                builder.AddComponentParameter(5, "Key", child.Key);
+                                builder.AddComponentParameter(6, "Value", dateVal.ToString());
+                                builder.AddComponentParameter(7, "Icon", GarvazoIcons.Round("calendar_today"));
+                                builder.CloseComponent();
                             }
-                            else if (Guid.TryParse(strVal, out var guidVal))
+                            else if (Guid.TryParse(strVal, out _))
                             {
-                                __builder.OpenComponent<JsonTreeViewItem>(8);
-                                __builder.AddComponentParameter(9, "Key", child.Key);
-                                __builder.AddComponentParameter(10, "Value", strVal);
-                                __builder.AddComponentParameter(11, "Icon", GarvazoIcons.Key);
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(8);
+                                builder.AddComponentParameter(9, "Key", child.Key);
+                                builder.AddComponentParameter(10, "Value", strVal);
+                                builder.AddComponentParameter(11, "Icon", GarvazoIcons.Key);
+                                builder.CloseComponent();
                             }
                             else
                             {
-                                __builder.OpenComponent<JsonTreeViewItem>(12);
-                                __builder.AddComponentParameter(13, "Key", child.Key);
-                                __builder.AddComponentParameter(14, "Value", strVal);
-                                __builder.AddComponentParameter(15, "Icon", GarvazoIcons.Round("text_fields"));
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(12);
+                                builder.AddComponentParameter(13, "Key", child.Key);
+                                builder.AddComponentParameter(14, "Value", strVal);
+                                builder.AddComponentParameter(15, "Icon", GarvazoIcons.Round("text_fields"));
+                                builder.CloseComponent();
                             }
 
                             break;
@@ -83,52 +83,52 @@ public class JsonTreeViewNode : ComponentBase
                             // no row.
                             if (child.Value.AsValue().TryGetValue<long>(out var longVal))
                             {
-                                __builder.OpenComponent<JsonTreeViewItem>(16);
-                                __builder.AddComponentParameter(17, "Key", child.Key);
-                                __builder.AddComponentParameter(18, "Value", longVal.ToString());
-                                __builder.AddComponentParameter(19, "Icon", GarvazoIcons.Round("numbers"));
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(16);
+                                builder.AddComponentParameter(17, "Key", child.Key);
+                                builder.AddComponentParameter(18, "Value", longVal.ToString());
+                                builder.AddComponentParameter(19, "Icon", GarvazoIcons.Round("numbers"));
+                                builder.CloseComponent();
                             }
                             else if (child.Value.AsValue().TryGetValue<double>(out var doubleVal))
                             {
-                                __builder.OpenComponent<JsonTreeViewItem>(20);
-                                __builder.AddComponentParameter(21, "Key", child.Key);
-                                __builder.AddComponentParameter(22, "Value", doubleVal.ToString());
-                                __builder.AddComponentParameter(23, "Icon", GarvazoIcons.Round("numbers"));
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(20);
+                                builder.AddComponentParameter(21, "Key", child.Key);
+                                builder.AddComponentParameter(22, "Value", doubleVal.ToString());
+                                builder.AddComponentParameter(23, "Icon", GarvazoIcons.Round("numbers"));
+                                builder.CloseComponent();
                             }
                             else if (child.Value.AsValue().TryGetValue<decimal>(out var decimalVal))
                             {
-                                __builder.OpenComponent<JsonTreeViewItem>(24);
-                                __builder.AddComponentParameter(25, "Key", child.Key);
-                                __builder.AddComponentParameter(26, "Value", decimalVal.ToString());
-                                __builder.AddComponentParameter(27, "Icon", GarvazoIcons.Round("numbers"));
-                                __builder.CloseComponent();
+                                builder.OpenComponent<JsonTreeViewItem>(24);
+                                builder.AddComponentParameter(25, "Key", child.Key);
+                                builder.AddComponentParameter(26, "Value", decimalVal.ToString());
+                                builder.AddComponentParameter(27, "Icon", GarvazoIcons.Round("numbers"));
+                                builder.CloseComponent();
                             }
 
                             break;
                         case JsonValueKind.True:
-                            __builder.OpenComponent<JsonTreeViewItem>(28);
-                            __builder.AddComponentParameter(29, "Key", child.Key);
-                            __builder.AddComponentParameter(30, "Value", "true");
-                            __builder.AddComponentParameter(31, "Icon", GarvazoIcons.Success);
-                            __builder.CloseComponent();
+                            builder.OpenComponent<JsonTreeViewItem>(28);
+                            builder.AddComponentParameter(29, "Key", child.Key);
+                            builder.AddComponentParameter(30, "Value", "true");
+                            builder.AddComponentParameter(31, "Icon", GarvazoIcons.Success);
+                            builder.CloseComponent();
                             break;
                         case JsonValueKind.False:
-                            __builder.OpenComponent<JsonTreeViewItem>(32);
-                            __builder.AddComponentParameter(33, "Key", child.Key);
-                            __builder.AddComponentParameter(34, "Value", "false");
-                            __builder.AddComponentParameter(35, "Icon", GarvazoIcons.Close);
-                            __builder.CloseComponent();
+                            builder.OpenComponent<JsonTreeViewItem>(32);
+                            builder.AddComponentParameter(33, "Key", child.Key);
+                            builder.AddComponentParameter(34, "Value", "false");
+                            builder.AddComponentParameter(35, "Icon", GarvazoIcons.Close);
+                            builder.CloseComponent();
                             break;
                         // This case covers a null kind reported by the JsonElement; JSON null
-                        // members that reach line 197 are handled there instead.
+                        // members that reach the child.Value == null check below are handled there instead.
                         case JsonValueKind.Null:
-                            __builder.OpenComponent<JsonTreeViewItem>(36);
-                            __builder.AddComponentParameter(37, "Key", child.Key);
-                            __builder.AddComponentParameter(38, "Value", "null");
-                            __builder.AddComponentParameter(39, "Icon", GarvazoIcons.Round("pen_size_1"));
-                            __builder.CloseComponent();
+                            builder.OpenComponent<JsonTreeViewItem>(36);
+                            builder.AddComponentParameter(37, "Key", child.Key);
+                            builder.AddComponentParameter(38, "Value", "null");
+                            builder.AddComponentParameter(39, "Icon", GarvazoIcons.Round("pen_size_1"));
+                            builder.CloseComponent();
                             break;
                     }
 
@@ -140,7 +140,7 @@ public class JsonTreeViewNode : ComponentBase
                     // The counter starts at zero and is incremented before use, so it is 1-based.
                     // The key shows index - 1, so the third element gets key "2".
                     var count = 0;
-                    foreach (var child1 in child.Value.AsArray())
+                    foreach (var element in child.Value.AsArray())
                     {
                         count++;
                         // A per-iteration copy is taken so each ChildContent lambda keeps its own
@@ -149,40 +149,40 @@ public class JsonTreeViewNode : ComponentBase
 
                         // One nested item is opened per array element, each carrying the array's
                         // key and total count, with that element rendered inside it.
-                        __builder.OpenComponent<JsonTreeViewItem>(40);
-                        __builder.AddComponentParameter(41, "Nested", true);
+                        builder.OpenComponent<JsonTreeViewItem>(40);
+                        builder.AddComponentParameter(41, "Nested", true);
                         // The key comes from the array node's own property name in its parent
                         // object.
-                        __builder.AddComponentParameter(42, "Key", child.Value.GetPropertyName());
-                        __builder.AddComponentParameter(43, "Value", $"Array {child.Value.AsArray().Count}");
-                        __builder.AddComponentParameter(44, "Icon", GarvazoIcons.Round("stacks"));
-                        __builder.AddAttribute(45, "ChildContent", (RenderFragment)(__builder2 =>
+                        builder.AddComponentParameter(42, "Key", child.Value.GetPropertyName());
+                        builder.AddComponentParameter(43, "Value", $"Array {child.Value.AsArray().Count}");
+                        builder.AddComponentParameter(44, "Icon", GarvazoIcons.Round("stacks"));
+                        builder.AddAttribute(45, "ChildContent", (RenderFragment)(nested =>
                         {
-                            if (child1 is JsonValue)
+                            if (element is JsonValue)
                             {
                                 // Only string elements produce a row here; other primitive
                                 // elements add no content to their item.
-                                if (child1.AsValue().GetValue<JsonElement>().ValueKind == JsonValueKind.String)
+                                if (element.AsValue().GetValue<JsonElement>().ValueKind == JsonValueKind.String)
                                 {
-                                    var strVal = child1.AsValue().GetValue<string>();
-                                    __builder2.OpenComponent<JsonTreeViewItem>(46);
-                                    __builder2.AddComponentParameter(47, "Key", $"{index - 1}");
-                                    __builder2.AddComponentParameter(48, "Value", strVal);
-                                    __builder2.AddComponentParameter(49, "Icon", GarvazoIcons.Round("line_start"));
-                                    __builder2.CloseComponent();
+                                    var strVal = element.AsValue().GetValue<string>();
+                                    nested.OpenComponent<JsonTreeViewItem>(46);
+                                    nested.AddComponentParameter(47, "Key", $"{index - 1}");
+                                    nested.AddComponentParameter(48, "Value", strVal);
+                                    nested.AddComponentParameter(49, "Icon", GarvazoIcons.Round("line_start"));
+                                    nested.CloseComponent();
                                 }
                             }
                             else
                             {
                                 // Non-primitive elements are rendered by a new node component that
                                 // inherits the same Sorted setting.
-                                __builder2.OpenComponent<JsonTreeViewNode>(50);
-                                __builder2.AddComponentParameter(51, "Node", child1);
-                                __builder2.AddComponentParameter(52, "Sorted", Sorted);
-                                __builder2.CloseComponent();
+                                nested.OpenComponent<JsonTreeViewNode>(50);
+                                nested.AddComponentParameter(51, "Node", element);
+                                nested.AddComponentParameter(52, "Sorted", Sorted);
+                                nested.CloseComponent();
                             }
                         }));
-                        __builder.CloseComponent();
+                        builder.CloseComponent();
                     }
 
                     continue;
@@ -190,35 +190,35 @@ public class JsonTreeViewNode : ComponentBase
 
                 if (child.Value is JsonObject)
                 {
-                    var obj = child.Value.AsObject();
+                    var nestedObject = child.Value.AsObject();
                     // An empty object is shown as a single leaf row instead of a nested item with
                     // no children.
-                    if (!obj.Any())
+                    if (!nestedObject.Any())
                     {
-                        __builder.OpenComponent<JsonTreeViewItem>(53);
-                        __builder.AddComponentParameter(54, "Key", child.Key);
-                        __builder.AddComponentParameter(55, "Value", "Object Empty");
-                        __builder.AddComponentParameter(56, "Icon", GarvazoIcons.PrettyJson);
-                        __builder.CloseComponent();
+                        builder.OpenComponent<JsonTreeViewItem>(53);
+                        builder.AddComponentParameter(54, "Key", child.Key);
+                        builder.AddComponentParameter(55, "Value", "Object Empty");
+                        builder.AddComponentParameter(56, "Icon", GarvazoIcons.PrettyJson);
+                        builder.CloseComponent();
                         continue;
                     }
                     else
                     {
-                        __builder.OpenComponent<JsonTreeViewItem>(57);
-                        __builder.AddComponentParameter(58, "Nested", true);
-                        __builder.AddComponentParameter(59, "Key", child.Key);
+                        builder.OpenComponent<JsonTreeViewItem>(57);
+                        builder.AddComponentParameter(58, "Nested", true);
+                        builder.AddComponentParameter(59, "Key", child.Key);
                         // The count in the label is the number of direct members, for example
                         // "Object 3" for three keys.
-                        __builder.AddComponentParameter(60, "Value", $"Object {obj.AsObject().Count}");
-                        __builder.AddComponentParameter(61, "Icon", GarvazoIcons.PrettyJson);
-                        __builder.AddAttribute(62, "ChildContent", (RenderFragment)(__builder2 =>
+                        builder.AddComponentParameter(60, "Value", $"Object {nestedObject.Count}");
+                        builder.AddComponentParameter(61, "Icon", GarvazoIcons.PrettyJson);
+                        builder.AddAttribute(62, "ChildContent", (RenderFragment)(nested =>
                         {
-                            __builder2.OpenComponent<JsonTreeViewNode>(63);
-                            __builder2.AddComponentParameter(64, "Node", child.Value);
-                            __builder2.AddComponentParameter(65, "Sorted", Sorted);
-                            __builder2.CloseComponent();
+                            nested.OpenComponent<JsonTreeViewNode>(63);
+                            nested.AddComponentParameter(64, "Node", child.Value);
+                            nested.AddComponentParameter(65, "Sorted", Sorted);
+                            nested.CloseComponent();
                         }));
-                        __builder.CloseComponent();
+                        builder.CloseComponent();
 
                         continue;
                     }
@@ -228,11 +228,11 @@ public class JsonTreeViewNode : ComponentBase
                 // is handled here as a leaf row.
                 if (child.Value == null)
                 {
-                    __builder.OpenComponent<JsonTreeViewItem>(66);
-                    __builder.AddComponentParameter(67, "Key", child.Key);
-                    __builder.AddComponentParameter(68, "Value", "null");
-                    __builder.AddComponentParameter(69, "Icon", GarvazoIcons.Round("pen_size_1"));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<JsonTreeViewItem>(66);
+                    builder.AddComponentParameter(67, "Key", child.Key);
+                    builder.AddComponentParameter(68, "Value", "null");
+                    builder.AddComponentParameter(69, "Icon", GarvazoIcons.Round("pen_size_1"));
+                    builder.CloseComponent();
                 }
             }
             
