@@ -74,7 +74,7 @@ public class Index : ComponentBase, IDisposable, IAsyncDisposable,
         {
             builder.OpenComponent<MudStack>(10);
             builder.AddComponentParameter(11, "Spacing", 3);
-            builder.AddComponentParameter(12, "AlignItems", (AlignItems?)AlignItems.Center);
+            builder.AddComponentParameter(12, "AlignItems", AlignItems.Center);
             builder.AddComponentParameter(13, "Class", "w-100");
             builder.AddComponentParameter(14, "Style", "max-width: 30px;");
             builder.AddComponentParameter(15, "ChildContent", (RenderFragment)RenderSidePanelButtons);

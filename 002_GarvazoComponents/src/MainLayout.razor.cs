@@ -175,7 +175,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
 
         builder.OpenComponent<MudMenu>(128);
         builder.AddComponentParameter(129, "Dense", true);
-        builder.AddComponentParameter(130, "AnchorOrigin", (MudBlazor.Origin?)MudBlazor.Origin.BottomLeft);
+        builder.AddComponentParameter(130, "AnchorOrigin", MudBlazor.Origin.BottomLeft);
         builder.AddComponentParameter(131, "TransformOrigin", MudBlazor.Origin.TopLeft);
         builder.AddComponentParameter(132, "PositionAtCursor", true);
         builder.AddAttribute(133, "ChildContent", (RenderFragment)RenderConnectionContextMenu);
@@ -216,7 +216,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
             builder.AddComponentParameter(64, "Icon", GarvazoIcons.Connection);
             builder.AddComponentParameter(65, "Title", connection.Name);
             // Green badge for an active connection, red for an inactive one.
-            builder.AddComponentParameter(66, "BadgeColor", (Color?)(connection.Active ? Color.Success : Color.Error));
+            builder.AddComponentParameter(66, "BadgeColor", connection.Active ? Color.Success : Color.Error);
             builder.AddAttribute(67, "PanelContent", (RenderFragment)(panel =>
             {
                 panel.OpenComponent<Connections.ConnectionPanel>(68);
@@ -250,7 +250,7 @@ public class MainLayout : LayoutComponentBase, IDisposable, IConsumer<Connection
     {
         builder.OpenComponent<MudMenu>(82);
         builder.AddComponentParameter(83, "ActivationEvent", MudBlazor.MouseEvent.MouseOver);
-        builder.AddComponentParameter(84, "AnchorOrigin", (MudBlazor.Origin?)MudBlazor.Origin.TopRight);
+        builder.AddComponentParameter(84, "AnchorOrigin", MudBlazor.Origin.TopRight);
         builder.AddAttribute(85, "ActivatorContent", (RenderFragment<MenuContext>)(context => activator =>
         {
             activator.OpenComponent<MudIconButton>(86);

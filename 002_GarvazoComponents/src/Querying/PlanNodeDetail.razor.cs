@@ -43,8 +43,8 @@ public class PlanNodeDetail : ComponentBase
             {
                 stack.OpenComponent<MudStack>(7);
                 stack.AddComponentParameter(8, "Row", true);
-                stack.AddComponentParameter(9, "AlignItems", (AlignItems?)AlignItems.Center);
-                stack.AddComponentParameter(10, "Justify", (Justify?)Justify.SpaceBetween);
+                stack.AddComponentParameter(9, "AlignItems", AlignItems.Center);
+                stack.AddComponentParameter(10, "Justify", Justify.SpaceBetween);
                 stack.AddComponentParameter(11, "ChildContent", (RenderFragment)(header =>
                 {
                     header.OpenComponent<MudText>(12);

@@ -119,9 +119,9 @@ public class QueryResponsePanel : ComponentBase, IDisposable
             if (_selectionState.HasSelection)
             {
                 toolbar.OpenComponent<MudChip<string>>(21);
-                toolbar.AddComponentParameter(22, "Size", (Size?)Size.Small);
-                toolbar.AddComponentParameter(23, "Color", (Color?)Color.Primary);
-                toolbar.AddComponentParameter(24, "Variant", (Variant?)Variant.Outlined);
+                toolbar.AddComponentParameter(22, "Size", Size.Small);
+                toolbar.AddComponentParameter(23, "Color", Color.Primary);
+                toolbar.AddComponentParameter(24, "Variant", Variant.Outlined);
                 toolbar.AddAttribute(25, "ChildContent", (RenderFragment)(chip =>
                 {
                     chip.AddContent(26, _selectionState.SelectedCount);
@@ -275,7 +275,7 @@ public class QueryResponsePanel : ComponentBase, IDisposable
     {
         builder.OpenComponent<MudStack>(0);
         builder.AddComponentParameter(1, "Row", true);
-        builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(status =>
         {
             status.OpenComponent<MudText>(4);
@@ -309,8 +309,8 @@ public class QueryResponsePanel : ComponentBase, IDisposable
     void BuildExecutingView(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudStack>(0);
-        builder.AddComponentParameter(1, "AlignItems", (AlignItems?)AlignItems.Center);
-        builder.AddComponentParameter(2, "Justify", (Justify?)Justify.Center);
+        builder.AddComponentParameter(1, "AlignItems", AlignItems.Center);
+        builder.AddComponentParameter(2, "Justify", Justify.Center);
         builder.AddComponentParameter(3, "Spacing", 3);
         builder.AddComponentParameter(4, "Class", "h-100");
         builder.AddComponentParameter(5, "Style", "position:relative;overflow:hidden;");

@@ -47,8 +47,8 @@ public class QueryInfoPanel : ComponentBase
                     // every frame in the tree keeps a distinct, fixed sequence number across
                     // renders.
                     content.OpenComponent<MudStack>(70);
-                    content.AddComponentParameter(71, "AlignItems", (AlignItems?)AlignItems.Center);
-                    content.AddComponentParameter(72, "Justify", (Justify?)Justify.Center);
+                    content.AddComponentParameter(71, "AlignItems", AlignItems.Center);
+                    content.AddComponentParameter(72, "Justify", Justify.Center);
                     content.AddAttribute(73, "ChildContent", (RenderFragment)(empty =>
                     {
                         empty.OpenComponent<MudText>(74);
@@ -143,8 +143,8 @@ public class QueryInfoPanel : ComponentBase
                 if (Query.EstimatedPlan != null)
                 {
                     plans.OpenComponent<MudChip<string>>(37);
-                    plans.AddComponentParameter(38, "Color", (Color?)Color.Info);
-                    plans.AddComponentParameter(39, "Size", (Size?)Size.Small);
+                    plans.AddComponentParameter(38, "Color", Color.Info);
+                    plans.AddComponentParameter(39, "Size", Size.Small);
                     plans.AddAttribute(40, "ChildContent", (RenderFragment)(chip =>
                     {
                         chip.AddContent(41, "Estimated Plan Available");
@@ -155,8 +155,8 @@ public class QueryInfoPanel : ComponentBase
                 if (Query.ActualPlan != null)
                 {
                     plans.OpenComponent<MudChip<string>>(42);
-                    plans.AddComponentParameter(43, "Color", (Color?)Color.Success);
-                    plans.AddComponentParameter(44, "Size", (Size?)Size.Small);
+                    plans.AddComponentParameter(43, "Color", Color.Success);
+                    plans.AddComponentParameter(44, "Size", Size.Small);
                     plans.AddAttribute(45, "ChildContent", (RenderFragment)(chip =>
                     {
                         chip.AddContent(46, "Actual Plan Available");
@@ -196,8 +196,8 @@ public class QueryInfoPanel : ComponentBase
     private void RenderExecuting(RenderTreeBuilder content)
     {
         content.OpenComponent<MudStack>(55);
-        content.AddComponentParameter(56, "AlignItems", (AlignItems?)AlignItems.Center);
-        content.AddComponentParameter(57, "Justify", (Justify?)Justify.Center);
+        content.AddComponentParameter(56, "AlignItems", AlignItems.Center);
+        content.AddComponentParameter(57, "Justify", Justify.Center);
         content.AddAttribute(58, "ChildContent", (RenderFragment)(executing =>
         {
             executing.OpenComponent<MudProgressCircular>(59);
@@ -213,10 +213,8 @@ public class QueryInfoPanel : ComponentBase
             executing.CloseComponent();
             executing.AddMarkupContent(66, "\r\n                ");
             executing.OpenComponent<QueryTimer>(67);
-            // The casts make the parameter types match QueryTimer's nullable DateTimeOffset
-            // parameters, since an exact type match is needed when parameters are set by name.
-            executing.AddComponentParameter(68, "StartTime", (DateTimeOffset?)Query.ExecutionStartTime);
-            executing.AddComponentParameter(69, "EndTime", (DateTimeOffset?)Query.ExecutionEndTime);
+            executing.AddComponentParameter(68, "StartTime", Query.ExecutionStartTime);
+            executing.AddComponentParameter(69, "EndTime", Query.ExecutionEndTime);
             executing.CloseComponent();
         }));
         content.CloseComponent();

@@ -49,7 +49,7 @@ public class SearchBar : ComponentBase
             itemBuilder.OpenComponent<MudStack>(16);
             itemBuilder.AddComponentParameter(17, "Class", "pa-1");
             itemBuilder.AddComponentParameter(18, "Row", true);
-            itemBuilder.AddComponentParameter(19, "AlignItems", (AlignItems?)AlignItems.Center);
+            itemBuilder.AddComponentParameter(19, "AlignItems", AlignItems.Center);
             itemBuilder.AddAttribute(21, "ChildContent", (RenderFragment)(contentBuilder =>
             {
                 contentBuilder.OpenComponent<TooltipIcon>(22);

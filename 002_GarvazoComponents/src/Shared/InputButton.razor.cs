@@ -117,7 +117,7 @@ public class InputButton : MudComponentBase
     {
         builder.OpenComponent<MudStack>(0);
         builder.AddComponentParameter(1, "Row", true);
-        builder.AddComponentParameter(2, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddComponentParameter(2, "AlignItems", AlignItems.Center);
         builder.AddAttribute(3, "ChildContent", (RenderFragment)(content =>
         {
             if (_editing)

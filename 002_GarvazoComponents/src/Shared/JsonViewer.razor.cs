@@ -58,7 +58,7 @@ public class JsonViewer : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudStack>(0);
-        builder.AddComponentParameter(1, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddComponentParameter(1, "AlignItems", AlignItems.Center);
         builder.AddComponentParameter(2, "Row", true);
         builder.AddComponentParameter(3, "Spacing", 0);
         builder.AddComponentParameter(4, "Class", "px-4 overflow-y-auto mud-width-full");
@@ -85,7 +85,7 @@ public class JsonViewer : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<MudStack>(15);
-        builder.AddComponentParameter(16, "AlignItems", (AlignItems?)AlignItems.Center);
+        builder.AddComponentParameter(16, "AlignItems", AlignItems.Center);
         builder.AddComponentParameter(17, "Row", true);
         builder.AddComponentParameter(18, "Spacing", 3);
         builder.AddComponentParameter(19, "Class", "px-4 overflow-y-auto mud-width-full");
@@ -254,7 +254,7 @@ public class JsonViewer : ComponentBase
             try
             {
                 var jsonDocument = JsonDocument.Parse(Json.ParseNestedJson());
-                var prettyJson = System.Text.Json.JsonSerializer.Serialize(jsonDocument, new JsonSerializerOptions { WriteIndented = true });
+                var prettyJson = JsonSerializer.Serialize(jsonDocument, new JsonSerializerOptions { WriteIndented = true });
                 await _editor.SetValue(prettyJson);
             }
             catch (JsonException)

@@ -43,7 +43,7 @@ public class AnalyzePanel : ComponentBase
             panel.OpenComponent<MudStack>(4);
             panel.AddComponentParameter(5, "Row", true);
             panel.AddComponentParameter(6, "Spacing", 2);
-            panel.AddComponentParameter(7, "AlignItems", (AlignItems?)AlignItems.End);
+            panel.AddComponentParameter(7, "AlignItems", AlignItems.End);
             panel.AddAttribute(8, "ChildContent", (RenderFragment)(toolbar =>
             {
                 toolbar.OpenComponent<MudSelect<string>>(9);

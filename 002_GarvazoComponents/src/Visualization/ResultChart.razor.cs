@@ -1,11 +1,12 @@
+using Microsoft.AspNetCore.Components;
 using Garvazo.Engine.Aggregation;
 using MudBlazor;
 
 namespace Garvazo.Components.Visualization;
 
-public partial class ResultChart : Microsoft.AspNetCore.Components.ComponentBase
+public partial class ResultChart : ComponentBase
 {
-    [Microsoft.AspNetCore.Components.Parameter]
+    [Parameter]
     public AggregationResult? Result { get; set; }
 
     private ChartType _chartType = ChartType.Bar;

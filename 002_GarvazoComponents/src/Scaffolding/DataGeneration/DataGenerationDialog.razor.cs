@@ -53,7 +53,7 @@ public class DataGenerationDialog : ComponentBase
         {
             title.OpenComponent<MudStack>(3);
             title.AddComponentParameter(4, nameof(MudStack.Row), true);
-            title.AddComponentParameter(5, nameof(MudStack.AlignItems), (AlignItems?)AlignItems.Center);
+            title.AddComponentParameter(5, nameof(MudStack.AlignItems), AlignItems.Center);
             title.AddComponentParameter(6, nameof(MudStack.Spacing), 2);
             title.AddAttribute(7, nameof(MudStack.ChildContent), (RenderFragment)(inner =>
             {
@@ -122,7 +122,7 @@ public class DataGenerationDialog : ComponentBase
                         table.OpenElement(42, "td");
                         table.OpenComponent<MudStack>(43);
                         table.AddComponentParameter(44, nameof(MudStack.Row), true);
-                        table.AddComponentParameter(45, nameof(MudStack.AlignItems), (AlignItems?)AlignItems.Center);
+                        table.AddComponentParameter(45, nameof(MudStack.AlignItems), AlignItems.Center);
                         table.AddComponentParameter(46, nameof(MudStack.Spacing), 1);
                         table.AddAttribute(47, nameof(MudStack.ChildContent), (RenderFragment)(cell =>
                         {
@@ -416,11 +416,9 @@ public class DataGenerationDialog : ComponentBase
     {
         return builder =>
         {
-            var gen = binding.Generator;
-
             // Dispatch is by generator type. A generator type not listed here renders an empty
             // options cell, and its binding options stay at their defaults.
-            switch (gen)
+            switch (binding.Generator)
             {
                 case AutoIncrementGenerator:
                     // A null start value is kept as null in the options.
