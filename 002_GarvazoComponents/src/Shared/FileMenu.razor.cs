@@ -1,6 +1,7 @@
 using Garvazo.Components.Theme;
 using Garvazo.Contracts.Connections;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 
@@ -32,73 +33,73 @@ public class FileMenu : ComponentBase
         await OnClearAllData.InvokeAsync();
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<global::MudBlazor.MudMenu>(0);
-        __builder.AddComponentParameter(1, "Label", (object)"File");
-        __builder.AddComponentParameter(2, "Dense", (object)true);
+        builder.OpenComponent<MudMenu>(0);
+        builder.AddComponentParameter(1, "Label", "File");
+        builder.AddComponentParameter(2, "Dense", true);
         // The menu opens on hover rather than on click.
-        __builder.AddComponentParameter(3, "ActivationEvent", (object)MouseEvent.MouseOver);
-        __builder.AddAttribute(4, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<global::MudBlazor.MudMenuItem>(5);
-            __builder2.AddComponentParameter(6, "Icon", (object)GarvazoIcons.Add);
-            __builder2.AddComponentParameter(7, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, OnNewDatabase));
-            __builder2.AddAttribute(8, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(9, "\r\n        New Database...\r\n    ");
+        builder.AddComponentParameter(3, "ActivationEvent", MouseEvent.MouseOver);
+        builder.AddAttribute(4, "ChildContent", (RenderFragment)(menu => {
+            menu.OpenComponent<MudMenuItem>(5);
+            menu.AddComponentParameter(6, "Icon", GarvazoIcons.Add);
+            menu.AddComponentParameter(7, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnNewDatabase));
+            menu.AddAttribute(8, "ChildContent", (RenderFragment)(label => {
+                label.AddMarkupContent(9, "\r\n        New Database...\r\n    ");
             }
             ));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(10, "\r\n    ");
-            __builder2.OpenComponent<global::MudBlazor.MudMenuItem>(11);
-            __builder2.AddComponentParameter(12, "Icon", (object)GarvazoIcons.Sample);
-            __builder2.AddComponentParameter(13, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, OnLoadSample));
-            __builder2.AddAttribute(14, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(15, "\r\n        Load Sample Database\r\n    ");
+            menu.CloseComponent();
+            menu.AddMarkupContent(10, "\r\n    ");
+            menu.OpenComponent<MudMenuItem>(11);
+            menu.AddComponentParameter(12, "Icon", GarvazoIcons.Sample);
+            menu.AddComponentParameter(13, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnLoadSample));
+            menu.AddAttribute(14, "ChildContent", (RenderFragment)(label => {
+                label.AddMarkupContent(15, "\r\n        Load Sample Database\r\n    ");
             }
             ));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(16, "\r\n    ");
-            __builder2.OpenComponent<global::MudBlazor.MudDivider>(17);
-            __builder2.CloseComponent();
+            menu.CloseComponent();
+            menu.AddMarkupContent(16, "\r\n    ");
+            menu.OpenComponent<MudDivider>(17);
+            menu.CloseComponent();
             // The "Clear Database" submenu is omitted entirely when there are no connections, not
             // rendered empty.
             if (Connections.Any())
             {
-                __builder2.OpenComponent<global::MudBlazor.MudMenu>(18);
-                __builder2.AddComponentParameter(19, "Label", "Clear Database");
-                __builder2.AddComponentParameter(20, "StartIcon", (object)GarvazoIcons.Delete);
-                __builder2.AddComponentParameter(21, "Dense", (object)true);
-                __builder2.AddAttribute(22, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+                menu.OpenComponent<MudMenu>(18);
+                menu.AddComponentParameter(19, "Label", "Clear Database");
+                menu.AddComponentParameter(20, "StartIcon", GarvazoIcons.Delete);
+                menu.AddComponentParameter(21, "Dense", true);
+                menu.AddAttribute(22, "ChildContent", (RenderFragment)(submenu => {
                     // Each item's lambda captures its own loop variable, so clicking an entry
                     // passes that connection's Id.
                     foreach (var connection in Connections)
                     {
-                        __builder3.OpenComponent<global::MudBlazor.MudMenuItem>(23);
+                        submenu.OpenComponent<MudMenuItem>(23);
                         // The Guid sent to OnClearDatabase is the connection's Id; its Name is
                         // only the visible label, so duplicate names still map to distinct ids.
-                        __builder3.AddComponentParameter(24, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClearDatabase.InvokeAsync(connection.Id)));
-                        __builder3.AddAttribute(25, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                            __builder4.AddContent(26, connection.Name);
+                        submenu.AddComponentParameter(24, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () => OnClearDatabase.InvokeAsync(connection.Id)));
+                        submenu.AddAttribute(25, "ChildContent", (RenderFragment)(label => {
+                            label.AddContent(26, connection.Name);
                         }
                         ));
-                        __builder3.CloseComponent();
+                        submenu.CloseComponent();
                     }
                 }
                 ));
-                __builder2.CloseComponent();
+                menu.CloseComponent();
             }
             // "Clear All Data" renders whether or not any connections exist.
-            __builder2.OpenComponent<global::MudBlazor.MudMenuItem>(27);
-            __builder2.AddComponentParameter(28, "Icon", (object)GarvazoIcons.ClearAll);
-            __builder2.AddComponentParameter(29, "IconColor", (object)Color.Error);
-            __builder2.AddComponentParameter(30, "OnClick", (object)EventCallback.Factory.Create<MouseEventArgs>(this, OnClearAllClicked));
-            __builder2.AddAttribute(31, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddMarkupContent(32, "\r\n        Clear All Data\r\n    ");
+            menu.OpenComponent<MudMenuItem>(27);
+            menu.AddComponentParameter(28, "Icon", GarvazoIcons.ClearAll);
+            menu.AddComponentParameter(29, "IconColor", Color.Error);
+            menu.AddComponentParameter(30, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OnClearAllClicked));
+            menu.AddAttribute(31, "ChildContent", (RenderFragment)(label => {
+                label.AddMarkupContent(32, "\r\n        Clear All Data\r\n    ");
             }
             ));
-            __builder2.CloseComponent();
+            menu.CloseComponent();
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }

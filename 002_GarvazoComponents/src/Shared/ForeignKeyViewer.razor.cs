@@ -3,6 +3,7 @@ using Garvazo.Components.RequestContextPanel;
 using Garvazo.Components.Theme;
 using Garvazo.Contracts.Database;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 
 namespace Garvazo.Components.Shared;
@@ -164,171 +165,171 @@ public class ForeignKeyViewer : ComponentBase
         await OnExpandClick.InvokeAsync();
     }
 
-    protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<global::MudBlazor.MudStack>(0);
-        __builder.AddComponentParameter(1, "AlignItems", (object?)global::MudBlazor.AlignItems.Center);
-        __builder.AddComponentParameter(2, "Row", (object)true);
-        __builder.AddComponentParameter(3, "Spacing", (object)3);
-        __builder.AddComponentParameter(4, "Class", "px-4 overflow-y-auto");
-        __builder.AddAttribute(5, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-            __builder2.OpenComponent<global::MudBlazor.MudStack>(6);
-            __builder2.AddComponentParameter(7, "Spacing", (object)0);
-            __builder2.AddAttribute(8, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.OpenComponent<global::MudBlazor.MudText>(9);
-                __builder3.AddComponentParameter(10, "Typo", (object)Typo.caption);
-                __builder3.AddAttribute(11, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                    __builder4.AddContent(12, "Foreign Key");
+        builder.OpenComponent<MudStack>(0);
+        builder.AddComponentParameter(1, "AlignItems", AlignItems.Center);
+        builder.AddComponentParameter(2, "Row", true);
+        builder.AddComponentParameter(3, "Spacing", 3);
+        builder.AddComponentParameter(4, "Class", "px-4 overflow-y-auto");
+        builder.AddAttribute(5, "ChildContent", (RenderFragment)(header => {
+            header.OpenComponent<MudStack>(6);
+            header.AddComponentParameter(7, "Spacing", 0);
+            header.AddAttribute(8, "ChildContent", (RenderFragment)(column => {
+                column.OpenComponent<MudText>(9);
+                column.AddComponentParameter(10, "Typo", Typo.caption);
+                column.AddAttribute(11, "ChildContent", (RenderFragment)(text => {
+                    text.AddContent(12, "Foreign Key");
                 }
                 ));
-                __builder3.CloseComponent();
-                __builder3.AddMarkupContent(13, "\r\n        ");
-                __builder3.OpenComponent<global::MudBlazor.MudText>(14);
-                __builder3.AddComponentParameter(15, "Class", "mud-text-secondary");
-                __builder3.AddAttribute(16, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                    __builder4.AddContent(17, Detail?.SourceColumn);
-                    __builder4.AddMarkupContent(18, " → ");
-                    __builder4.AddContent(19, Detail?.ReferencedTable);
-                    __builder4.AddContent(20, ".");
-                    __builder4.AddContent(21, Detail?.ReferencedColumn);
+                column.CloseComponent();
+                column.AddMarkupContent(13, "\r\n        ");
+                column.OpenComponent<MudText>(14);
+                column.AddComponentParameter(15, "Class", "mud-text-secondary");
+                column.AddAttribute(16, "ChildContent", (RenderFragment)(text => {
+                    text.AddContent(17, Detail?.SourceColumn);
+                    text.AddMarkupContent(18, " → ");
+                    text.AddContent(19, Detail?.ReferencedTable);
+                    text.AddContent(20, ".");
+                    text.AddContent(21, Detail?.ReferencedColumn);
                 }
                 ));
-                __builder3.CloseComponent();
+                column.CloseComponent();
             }
             ));
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(22, "\r\n    ");
-            __builder2.OpenComponent<global::MudBlazor.MudSpacer>(23);
-            __builder2.CloseComponent();
-            __builder2.AddMarkupContent(24, "\r\n    ");
-            __builder2.OpenComponent<global::MudBlazor.MudChip<string>>(25);
-            __builder2.AddComponentParameter(26, "Size", (object?)global::MudBlazor.Size.Small);
-            __builder2.AddComponentParameter(27, "Color", (object?)global::MudBlazor.Color.Primary);
-            __builder2.AddComponentParameter(28, "Variant", (object?)Variant.Outlined);
-            __builder2.AddAttribute(29, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                __builder3.AddContent(30, Detail?.ForeignKeyValue);
+            header.CloseComponent();
+            header.AddMarkupContent(22, "\r\n    ");
+            header.OpenComponent<MudSpacer>(23);
+            header.CloseComponent();
+            header.AddMarkupContent(24, "\r\n    ");
+            header.OpenComponent<MudChip<string>>(25);
+            header.AddComponentParameter(26, "Size", Size.Small);
+            header.AddComponentParameter(27, "Color", Color.Primary);
+            header.AddComponentParameter(28, "Variant", Variant.Outlined);
+            header.AddAttribute(29, "ChildContent", (RenderFragment)(chip => {
+                chip.AddContent(30, Detail?.ForeignKeyValue);
             }
             ));
-            __builder2.CloseComponent();
+            header.CloseComponent();
             if (ShowExpandButton)
             {
-                __builder2.OpenComponent<Garvazo.Components.Shared.GarvazoIconButton>(31);
-                __builder2.AddComponentParameter(32, "Class", "mr-4");
-                __builder2.AddComponentParameter(33, "Tooltip", "Expand");
-                __builder2.AddComponentParameter(34, "OnClick", (object)EventCallback.Factory.Create(this, OnExpand));
-                __builder2.AddComponentParameter(35, "Icon", (object)GarvazoIcons.ExpandContent);
-                __builder2.CloseComponent();
+                header.OpenComponent<GarvazoIconButton>(31);
+                header.AddComponentParameter(32, "Class", "mr-4");
+                header.AddComponentParameter(33, "Tooltip", "Expand");
+                header.AddComponentParameter(34, "OnClick", EventCallback.Factory.Create(this, OnExpand));
+                header.AddComponentParameter(35, "Icon", GarvazoIcons.ExpandContent);
+                header.CloseComponent();
             }
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
         // The picker appears only when there is more than one foreign key to choose from.
         if (AvailableForeignKeys.Count > 1)
         {
-            __builder.OpenComponent<global::MudBlazor.MudStack>(36);
-            __builder.AddComponentParameter(37, "Class", "px-4 pt-2");
-            __builder.AddAttribute(38, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.OpenComponent<global::MudBlazor.MudSelect<string>>(39);
-                __builder2.AddComponentParameter(40, "Value", (object?)_selectedFkColumn);
-                __builder2.AddComponentParameter(41, "ValueChanged", (object?)EventCallback.Factory.Create<string>(this, OnFkColumnChanged));
-                __builder2.AddComponentParameter(42, "Label", "Select Foreign Key");
-                __builder2.AddComponentParameter(43, "Dense", (object?)true);
-                __builder2.AddComponentParameter(44, "Margin", (object?)global::MudBlazor.Margin.Dense);
-                __builder2.AddComponentParameter(45, "Variant", (object?)global::MudBlazor.Variant.Outlined);
-                __builder2.AddAttribute(46, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
+            builder.OpenComponent<MudStack>(36);
+            builder.AddComponentParameter(37, "Class", "px-4 pt-2");
+            builder.AddAttribute(38, "ChildContent", (RenderFragment)(picker => {
+                picker.OpenComponent<MudSelect<string>>(39);
+                picker.AddComponentParameter(40, "Value", _selectedFkColumn);
+                picker.AddComponentParameter(41, "ValueChanged", EventCallback.Factory.Create<string>(this, OnFkColumnChanged));
+                picker.AddComponentParameter(42, "Label", "Select Foreign Key");
+                picker.AddComponentParameter(43, "Dense", true);
+                picker.AddComponentParameter(44, "Margin", Margin.Dense);
+                picker.AddComponentParameter(45, "Variant", Variant.Outlined);
+                picker.AddAttribute(46, "ChildContent", (RenderFragment)(items => {
                     foreach (var fk in AvailableForeignKeys)
                     {
-                        __builder3.OpenComponent<global::MudBlazor.MudSelectItem<string>>(47);
-                        __builder3.AddComponentParameter(48, "Value", (object?)fk.ColumnName);
-                        __builder3.AddAttribute(49, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                            __builder4.AddContent(50, fk.ColumnName);
-                            __builder4.AddMarkupContent(51, " → ");
-                            __builder4.AddContent(52, fk.ReferencedTable);
+                        items.OpenComponent<MudSelectItem<string>>(47);
+                        items.AddComponentParameter(48, "Value", fk.ColumnName);
+                        items.AddAttribute(49, "ChildContent", (RenderFragment)(text => {
+                            text.AddContent(50, fk.ColumnName);
+                            text.AddMarkupContent(51, " → ");
+                            text.AddContent(52, fk.ReferencedTable);
                         }
                         ));
-                        __builder3.CloseComponent();
+                        items.CloseComponent();
                     }
                 }
                 ));
-                __builder2.CloseComponent();
+                picker.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
-        __builder.OpenComponent<global::MudBlazor.MudStack>(53);
-        __builder.AddComponentParameter(54, "Class", "pa-2 h-100 w-100");
-        __builder.AddAttribute(55, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
+        builder.OpenComponent<MudStack>(53);
+        builder.AddComponentParameter(54, "Class", "pa-2 h-100 w-100");
+        builder.AddAttribute(55, "ChildContent", (RenderFragment)(body => {
             // Order matters: loading wins over an error, and an error wins over any JSON.
             if (_isLoading)
             {
-                __builder2.OpenComponent<global::MudBlazor.MudStack>(56);
-                __builder2.AddComponentParameter(57, "AlignItems", (object?)global::MudBlazor.AlignItems.Center);
-                __builder2.AddComponentParameter(58, "Justify", (object?)global::MudBlazor.Justify.Center);
-                __builder2.AddComponentParameter(59, "Class", "h-100");
-                __builder2.AddAttribute(60, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                    __builder3.OpenComponent<global::MudBlazor.MudProgressCircular>(61);
-                    __builder3.AddComponentParameter(62, "Indeterminate", (object)true);
-                    __builder3.AddComponentParameter(63, "Color", (object)global::MudBlazor.Color.Primary);
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(64, "\r\n            ");
-                    __builder3.OpenComponent<global::MudBlazor.MudText>(65);
-                    __builder3.AddComponentParameter(66, "Typo", (object)Typo.body2);
-                    __builder3.AddComponentParameter(67, "Class", "mud-text-secondary");
-                    __builder3.AddAttribute(68, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.AddContent(69, "Loading referenced row...");
+                body.OpenComponent<MudStack>(56);
+                body.AddComponentParameter(57, "AlignItems", AlignItems.Center);
+                body.AddComponentParameter(58, "Justify", Justify.Center);
+                body.AddComponentParameter(59, "Class", "h-100");
+                body.AddAttribute(60, "ChildContent", (RenderFragment)(loading => {
+                    loading.OpenComponent<MudProgressCircular>(61);
+                    loading.AddComponentParameter(62, "Indeterminate", true);
+                    loading.AddComponentParameter(63, "Color", Color.Primary);
+                    loading.CloseComponent();
+                    loading.AddMarkupContent(64, "\r\n            ");
+                    loading.OpenComponent<MudText>(65);
+                    loading.AddComponentParameter(66, "Typo", Typo.body2);
+                    loading.AddComponentParameter(67, "Class", "mud-text-secondary");
+                    loading.AddAttribute(68, "ChildContent", (RenderFragment)(text => {
+                        text.AddContent(69, "Loading referenced row...");
                     }
                     ));
-                    __builder3.CloseComponent();
+                    loading.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
+                body.CloseComponent();
             }
             else if (!string.IsNullOrEmpty(_error))
             {
-                __builder2.OpenComponent<global::MudBlazor.MudAlert>(70);
-                __builder2.AddComponentParameter(71, "Severity", (object?)global::MudBlazor.Severity.Error);
-                __builder2.AddComponentParameter(72, "Class", "ma-2");
-                __builder2.AddAttribute(73, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                    __builder3.AddContent(74, _error);
+                body.OpenComponent<MudAlert>(70);
+                body.AddComponentParameter(71, "Severity", Severity.Error);
+                body.AddComponentParameter(72, "Class", "ma-2");
+                body.AddAttribute(73, "ChildContent", (RenderFragment)(alert => {
+                    alert.AddContent(74, _error);
                 }
                 ));
-                __builder2.CloseComponent();
+                body.CloseComponent();
             }
             else if (!string.IsNullOrEmpty(_rowJson))
             {
-                __builder2.OpenComponent<Garvazo.Components.Shared.JsonViewer>(75);
-                __builder2.AddComponentParameter(76, "Json", (object?)_rowJson);
-                __builder2.AddComponentParameter(77, "ViewMode", (object?)_viewMode);
-                __builder2.AddComponentParameter(78, "ColumnName", (object?)Detail?.ReferencedTable);
-                __builder2.AddComponentParameter(79, "ShowExpandButton", (object?)false);
+                body.OpenComponent<JsonViewer>(75);
+                body.AddComponentParameter(76, "Json", _rowJson);
+                body.AddComponentParameter(77, "ViewMode", _viewMode);
+                body.AddComponentParameter(78, "ColumnName", Detail?.ReferencedTable);
+                body.AddComponentParameter(79, "ShowExpandButton", false);
                 // The view mode lives here rather than in JsonViewer so it survives the viewer
                 // being removed and rebuilt on the next fetch.
-                __builder2.AddComponentParameter(80, "ViewModeChanged", (object?)EventCallback.Factory.Create<string>(this, new System.Action<string>((string mode) =>
+                body.AddComponentParameter(80, "ViewModeChanged", EventCallback.Factory.Create<string>(this, mode =>
                         {
                             _viewMode = mode;
                             StateHasChanged();
-                        })));
+                        }));
                 // The reference stays pointing at the last viewer even after a loading or error
                 // state removes it from the tree.
-                __builder2.AddComponentReferenceCapture(81, (__value) => {
-                    _jsonViewer = (Garvazo.Components.Shared.JsonViewer)__value;
+                body.AddComponentReferenceCapture(81, reference => {
+                    _jsonViewer = (JsonViewer)reference;
                 }
                 );
-                __builder2.CloseComponent();
+                body.CloseComponent();
             }
             else
             {
-                __builder2.OpenComponent<global::MudBlazor.MudText>(82);
-                __builder2.AddComponentParameter(83, "Typo", (object?)Typo.body2);
-                __builder2.AddComponentParameter(84, "Class", "mud-text-secondary pa-4");
-                __builder2.AddAttribute(85, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder3) => {
-                    __builder3.AddContent(86, "No data available");
+                body.OpenComponent<MudText>(82);
+                body.AddComponentParameter(83, "Typo", Typo.body2);
+                body.AddComponentParameter(84, "Class", "mud-text-secondary pa-4");
+                body.AddAttribute(85, "ChildContent", (RenderFragment)(text => {
+                    text.AddContent(86, "No data available");
                 }
                 ));
-                __builder2.CloseComponent();
+                body.CloseComponent();
             }
         }
         ));
-        __builder.CloseComponent();
+        builder.CloseComponent();
     }
 }
