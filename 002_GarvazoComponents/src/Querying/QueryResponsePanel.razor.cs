@@ -35,7 +35,7 @@ public class QueryResponsePanel : ComponentBase, IDisposable
     const string Edit = "edit";
     const string Analyze = "analyze";
 
-    const string EditTabIcon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M3 17.25V21h3.75L17.81 9.94l-3.75-3.75L3 17.25zM20.71 7.04c.39-.39.39-1.02 0-1.41l-2.34-2.34c-.39-.39-1.02-.39-1.41 0l-1.83 1.83 3.75 3.75 1.83-1.83z\"/>";
+    const string EditTabIcon = Icons.Material.Filled.Edit;
     
     /// <summary>
     /// One selection shared across all queries. OnStateChanged clears it whenever QueryState
